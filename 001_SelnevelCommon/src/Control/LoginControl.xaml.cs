@@ -35,6 +35,11 @@ namespace Selnevel.Common.Control
         /// </summary>
         private string portNumber = "80";
 
+        /// <summary>
+        /// The SSL choice stored by OK, which Cancel puts back into the box.
+        /// </summary>
+        private bool isUseSSL;
+
         private string proxyUserNamer = string.Empty;
 
         private string proxyPassword = string.Empty;
@@ -133,7 +138,7 @@ namespace Selnevel.Common.Control
 
                     // Normal gives "80" and any other connection type "443". The same value is
                     // kept for the comparison below.
-                    string formerPortNumber = this.Control_CommonControl_PortNumber.Text = CD.ConnectType == ConnectionData.ConnectionType.Normal ? "80" : "443";
+                    string formerPortNumber = this.Control_CommonControl_PortNumber.Text = CD.ConnectType == ConnectionData.ConnectionType.Nomal ? "80" : "443";
                     // An explicit port replaces the default only when it differs. For
                     // "[fe80::1]:8080" there are 4 parts, "1]" closes the bracket and "8080"
                     // differs from "80", so the box gets 8080.
@@ -407,6 +412,7 @@ namespace Selnevel.Common.Control
 
                     this.HostName = hostName;
                     this.PortNumber = this.Control_CommonControl_PortNumber.Text;
+                    this.isUseSSL = this.IsUseSSL;
                     this.UserName = this.Control_TextBox_UserName.Text;
                     this.Password = this.Control_PasswordBox_Password.Password;
                     this.ProxyUserName = this.Control_TextBox_ProxyUserName.Text;
@@ -486,8 +492,7 @@ namespace Selnevel.Common.Control
 
             if (this.Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed)
             {
-                // IsUseSSL reads this same box, so the check state stays as it is.
-                this.Control_CheckBox_IsUseSSL.IsChecked = this.IsUseSSL;
+                this.Control_CheckBox_IsUseSSL.IsChecked = this.isUseSSL;
             }
 
             // The port is restored after the SSL line, so any port rewrite by the SSL handler is

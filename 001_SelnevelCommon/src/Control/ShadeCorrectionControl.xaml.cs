@@ -10,7 +10,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Selnevel.Common.LCApi;
 using Selnevel.Common.NetWork.WVHttp;
 using AdminControl = Selnevel.Common.WVAdmin.Control;
 using ControlCameraParameter = Selnevel.Common.NetWork.WVHttp.ControlCameraParameter;
@@ -73,6 +72,7 @@ namespace Selnevel.Common.Control
             InitializeComponent();
 
             Control_ToggleButton_Title.Content = (string)FindResource("CMN_Content_ShadeCorrectionControlToggleButton_DetailSettingSSC");
+            Control_ToggleButton_Title.Click += Control_ToggleButton_DetailSetting_Click;
 
             // With mode none and no control right yet, the root panel starts disabled whether or
             // not IsCheckedControlRight is set.

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using Selnevel.Common.LCApi;
 using Selnevel.Common.NetWork.WVHttp;
 using Selnevel.Common.Tools;
 

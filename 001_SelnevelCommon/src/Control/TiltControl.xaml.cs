@@ -181,8 +181,11 @@ namespace Selnevel.Common.Control
                 // A ResultTilt of Int32.MinValue means there is no tilt result, and the slider is
                 // left alone. The flag passed says whether the minimum's magnitude is smaller than
                 // the maximum's.
-                this.Control_Slider_TiltControl.Value = RoundPTValue.RoundTilt(controlCameraParameter.ResultTilt,
-                    Math.Abs(this.Control_Slider_TiltControl.Minimum) < Math.Abs(this.Control_Slider_TiltControl.Maximum));
+                this.Dispatcher.Invoke(() =>
+                {
+                    this.Control_Slider_TiltControl.Value = RoundPTValue.RoundTilt(controlCameraParameter.ResultTilt,
+                        Math.Abs(this.Control_Slider_TiltControl.Minimum) < Math.Abs(this.Control_Slider_TiltControl.Maximum));
+                });
             }
         }
 

@@ -221,7 +221,7 @@ namespace Selnevel.Common.Tools
                 FileData.TrackType type = FileData.TrackType.None;
 
                 long trakIndex = index;
-                offset += index + atomSize;
+                offset = index + atomSize;
 
                 if ((index = Seek(dataBuffer, trakIndex, "mdia")) < 0)
                 {
@@ -513,10 +513,9 @@ namespace Selnevel.Common.Tools
             if (dataBuffer.Length >= offset + (num * dataBuffer4.Length * 2))
             {
                 uint i = 0;
+                uint index = 0;
                 for (i = 0; i < num; ++i)
                 {
-                    uint index = 0;
-
                     // count of sample
                     Array.Copy(dataBuffer, offset, dataBuffer4, 0, dataBuffer4.Length);
                     offset += dataBuffer4.Length;
@@ -529,7 +528,7 @@ namespace Selnevel.Common.Tools
                     Array.Reverse(dataBuffer4);
                     uint delta = BitConverter.ToUInt32(dataBuffer4, 0);
 
-                    if (track.SampleCount <= 0)
+                    if (track.SampleCount <= index)
                     {
                         if ((ulong)index + sampleNum > int.MaxValue)
                         {
@@ -545,7 +544,7 @@ namespace Selnevel.Common.Tools
                         break;
                     }
 
-                    for (uint j = index; j < sampleNum; ++j)
+                    for (uint j = index; j < index + sampleNum; ++j)
                     {
                         if (track.Samples[j] == null)
                         {

@@ -116,7 +116,7 @@ namespace Selnevel.Common.Tools
                         ConnectionData connectData = new ConnectionData
                         {
                             HostName = BrowserInteropHelper.Source.Authority,
-                            ConnectType = BrowserInteropHelper.Source.Scheme == "https" ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.NORMAL
+                            ConnectType = BrowserInteropHelper.Source.Scheme == "https" ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal
                         };
                         FileDownloader download = new FileDownloader(connectData);
                         data = download.DownloadFile(resourcePath + resourceFileName);

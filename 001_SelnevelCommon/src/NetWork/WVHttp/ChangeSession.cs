@@ -138,8 +138,8 @@ namespace Selnevel.Common.NetWork.WVHttp
                                         // value means Off.
                                         sessionInfo.VideoStreamInfoParam.CropMode =
                                             pltToken[1].CompareTo("on") == 0 ?
-                                                VideoStreamInfoParameter.OnOff.On :
-                                                VideoStreamInfoParameter.OnOff.Off;
+                                                VideoStreamInfoParameter.OnOff.on :
+                                                VideoStreamInfoParameter.OnOff.off;
                                     }
                                     else if (pltToken[0].EndsWith(".crop.area"))
                                     {

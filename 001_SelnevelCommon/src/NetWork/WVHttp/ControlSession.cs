@@ -132,7 +132,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                                     }
                                     else if (strSplit[0].EndsWith(".crop") == true)
                                     {
-                                        sessionInfo.VideoStreamInfoParam.CropMode = ((strSplit[1].CompareTo("on") == 0) ? VideoStreamInfoParameter.OnOff.ON : VideoStreamInfoParameter.OnOff.OFF);
+                                        sessionInfo.VideoStreamInfoParam.CropMode = ((strSplit[1].CompareTo("on") == 0) ? VideoStreamInfoParameter.OnOff.on : VideoStreamInfoParameter.OnOff.off);
                                     }
                                     else if (strSplit[0].EndsWith(".crop.area") == true)
                                     {
@@ -300,7 +300,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 
                     #region type
                     //setting of open type
-                    if (openParam.OpnType != ControlSessionParameter.OpenType.Default || string.IsNullOrEmpty(openParam.OpnTypeString) == false)
+                    if (openParam.OpnType != ControlSessionParameter.OpenType.None || string.IsNullOrEmpty(openParam.OpnTypeString) == false)
                     {
                         string typeString = string.Empty;
 
