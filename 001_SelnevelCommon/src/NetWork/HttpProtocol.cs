@@ -466,11 +466,11 @@ namespace Selnevel.Common.NetWork
 				string[] methodArray = headerString.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
 				// Two passes make Digest win over Basic whatever order the challenge lists them
-				// in. Each comma-separated piece is tested by its leading text, ignoring case,
+				// in. Each comma-separated piece is tested by its leading text, trimmed and ignoring case,
 				// e.g. "basic realm=x" gives Basic.
 				foreach (string method in methodArray)
 				{
-					if (method.StartsWith(RequestSettings.AuthenticMethodType.Digest.ToString(), StringComparison.OrdinalIgnoreCase))
+					if (method.Trim().StartsWith(RequestSettings.AuthenticMethodType.Digest.ToString(), StringComparison.OrdinalIgnoreCase))
 					{
 						authenticMethod = RequestSettings.AuthenticMethodType.Digest;
 						return true;
@@ -478,7 +478,7 @@ namespace Selnevel.Common.NetWork
 				}
 				foreach (string method in methodArray)
 				{
-					if (method.StartsWith(RequestSettings.AuthenticMethodType.Basic.ToString(), StringComparison.OrdinalIgnoreCase))
+					if (method.Trim().StartsWith(RequestSettings.AuthenticMethodType.Basic.ToString(), StringComparison.OrdinalIgnoreCase))
 					{
 						authenticMethod = RequestSettings.AuthenticMethodType.Basic;
 						return true;

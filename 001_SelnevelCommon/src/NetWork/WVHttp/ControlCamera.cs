@@ -497,7 +497,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
                                 } catch {
                                     retControlCameraParam.ViewRestriction = ControlCameraParameter.OnOff.on;
                                 }
-                            } else if (strArray[0].StartsWith(".o.")) {
+                            } else if (strArray[0].StartsWith("o.")) {
                                 retControlCameraParam.OutputDeviceNumber = int.Parse(strArray[0].Remove(0, "o.".Length));
                                 try {
                                     retControlCameraParam.OutputDeviceControl = (ControlCameraParameter.OnOff)Enum.Parse(typeof(ControlCameraParameter.OnOff), strArray[1], true);
