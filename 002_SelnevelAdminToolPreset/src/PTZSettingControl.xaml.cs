@@ -20,6 +20,7 @@ using System.Windows.Threading;
 using Selnevel.AdminTool.Preset.Tools;
 using Selnevel.Common.NetWork.WVHttp;
 using Selnevel.Common.Tools;
+using static Selnevel.Common.NetWork.ConnectionData;
 
 namespace Selnevel.AdminTool.Preset
 {
@@ -258,7 +259,7 @@ namespace Selnevel.AdminTool.Preset
             // Tests the Focus bit of the application's camera-type flags; the same test below
             // decides whether focus items are added, so a camera without the bit gets a hidden
             // focus combo with no items.
-            if ((((App)Application.Current).CameraType & CameraModelDefinition.Focus) == CameraModelDefinition.Focus)
+            if ((((App)Application.Current).CameraType & CameraType.SupportFocus) == CameraType.SupportFocus)
             {
                 this.Control_ComboBox_Focus.SelectedIndex = -1;
             }
@@ -295,7 +296,7 @@ namespace Selnevel.AdminTool.Preset
 
             // フォーカス
             // カメラが対応しているフォーカス機能の場合のみ追加
-            if ((((App)Application.Current).CameraType & CameraModelDefinition.Focus) == CameraModelDefinition.Focus)
+            if ((((App)Application.Current).CameraType & CameraType.SupportFocus) == CameraType.SupportFocus)
             {
                 // オート
                 item = new ComboBoxItem();
@@ -449,29 +450,29 @@ namespace Selnevel.AdminTool.Preset
                                 // ControlCameraParameter.WhiteBalanceMode; any other text, "auto"
                                 // included, falls to Auto.
                                 case "manual":
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.Manual;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.manual;
                                     break;
                                 case "fluorescent_l":
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.FluorescentLow;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.fluorescent_l;
                                     break;
                                 case "fluorescent_h":
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.FluorescentHigh;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.fluorescent_h;
                                     break;
                                 case "fluorescent_w":
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.FluorescentWhite;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.fluorescent_w;
                                     break;
                                 case "sodium":
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.Sodium;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.sodium;
                                     break;
                                 case "halogen":
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.Halogen;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.halogen;
                                     break;
                                 case "mercury":
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.Mercury;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.mercury;
                                     break;
                                 default:
                                     // auto 以外が返る（念のため）
-                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.Auto;
+                                    this.currentCameraParameter.WhiteBlance = ControlCameraParameter.WhiteBalanceMode.auto;
                                     break;
                             }
                             break;
@@ -498,7 +499,7 @@ namespace Selnevel.AdminTool.Preset
                                 // case; an unknown word falls back to Off.
                                 this.currentCameraParameter.Shade =
                                     (ControlCameraParameter.ShadeCorrectionMode)Enum.Parse(typeof(ControlCameraParameter.ShadeCorrectionMode), (string)value[i], true);
-                                if (this.currentCameraParameter.Shade == ControlCameraParameter.ShadeCorrectionMode.Auto)
+                                if (this.currentCameraParameter.Shade == ControlCameraParameter.ShadeCorrectionMode.auto)
                                 {
                                     // An Auto shade forces the stored AE brightness to 0, so
                                     // SetCameraSettingToPreset derives no backlight; this works
@@ -510,7 +511,7 @@ namespace Selnevel.AdminTool.Preset
                             {
                                 // The brightness reset happens only when the parse succeeds; the
                                 // Off fallback keeps whatever brightness was stored.
-                                this.currentCameraParameter.Shade = ControlCameraParameter.ShadeCorrectionMode.Off;
+                                this.currentCameraParameter.Shade = ControlCameraParameter.ShadeCorrectionMode.off;
                             }
                             break;
                         case CameraInfoParameter.ShadeParam:
@@ -524,13 +525,13 @@ namespace Selnevel.AdminTool.Preset
                                 // Unknown focus text leaves the previous Focus value in place,
                                 // while white balance falls back to Auto.
                                 case "auto":
-                                    this.currentCameraParameter.Focus = ControlCameraParameter.FocusMode.Auto;
+                                    this.currentCameraParameter.Focus = ControlCameraParameter.FocusMode.auto;
                                     break;
                                 case "infinity":
-                                    this.currentCameraParameter.Focus = ControlCameraParameter.FocusMode.Infinity;
+                                    this.currentCameraParameter.Focus = ControlCameraParameter.FocusMode.infinity;
                                     break;
                                 case "manual":
-                                    this.currentCameraParameter.Focus = ControlCameraParameter.FocusMode.Manual;
+                                    this.currentCameraParameter.Focus = ControlCameraParameter.FocusMode.manual;
                                     break;
                             }
                             break;
@@ -809,13 +810,13 @@ namespace Selnevel.AdminTool.Preset
                     isEnabled = true;
                     break;
                 case (WhiteBalanceComboboxItemOrder.FluorescentL):
-                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentLow;
+                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentL;
                     break;
                 case (WhiteBalanceComboboxItemOrder.FluorescentH):
-                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentHigh;
+                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentH;
                     break;
                 case (WhiteBalanceComboboxItemOrder.FluorescentW):
-                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentWhite;
+                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentW;
                     break;
                 case (WhiteBalanceComboboxItemOrder.Sodium):
                     this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.Sodium;
@@ -1020,7 +1021,7 @@ namespace Selnevel.AdminTool.Preset
             }
 
             // 明るさ／逆光補正
-            if (this.currentCameraParameter.Exposure != ControlCameraParameter.ExposureMode.Manual)
+            if (this.currentCameraParameter.Exposure != ControlCameraParameter.ExposureMode.manual)
             {
                 // Integer division halves the AE brightness, so 5 gives 2 and 1 gives 0; manual
                 // exposure always gives 0. The combo shows On for any result above 0.
@@ -1034,13 +1035,13 @@ namespace Selnevel.AdminTool.Preset
             // シェードコレクション
             switch (this.currentCameraParameter.Shade)
             {
-                case ControlCameraParameter.ShadeCorrectionMode.Auto:
+                case ControlCameraParameter.ShadeCorrectionMode.auto:
                     this.CurrentPresetPTZInfo.ShadeCorrection = PTZInfo.ShadeCorrectionMode.Auto;
                     break;
-                case ControlCameraParameter.ShadeCorrectionMode.Off:
+                case ControlCameraParameter.ShadeCorrectionMode.off:
                     this.CurrentPresetPTZInfo.ShadeCorrection = PTZInfo.ShadeCorrectionMode.Off;
                     break;
-                case ControlCameraParameter.ShadeCorrectionMode.Manual:
+                case ControlCameraParameter.ShadeCorrectionMode.on:
                 default:
                     // Manual and any other mode map to level ShadeParam + 1, so ShadeParam 0
                     // becomes 1 (LV1 in the combo) and 6 becomes 7 (LV7); the combo has level
@@ -1055,11 +1056,11 @@ namespace Selnevel.AdminTool.Preset
             {
                 // FocusValue is reset to 0 just above and is taken from the camera only in Manual
                 // mode.
-                case ControlCameraParameter.FocusMode.Manual:
+                case ControlCameraParameter.FocusMode.manual:
                     this.CurrentPresetPTZInfo.Focus = PTZInfo.FocusMode.Manual;
                     this.CurrentPresetPTZInfo.FocusValue = this.currentCameraParameter.FocusValue;
                     break;
-                case ControlCameraParameter.FocusMode.Infinity:
+                case ControlCameraParameter.FocusMode.infinity:
                     this.CurrentPresetPTZInfo.Focus = PTZInfo.FocusMode.Infinity;
                     break;
                 default:
@@ -1074,27 +1075,27 @@ namespace Selnevel.AdminTool.Preset
             //ホワイトバランス
             switch (this.currentCameraParameter.WhiteBlance)
             {
-                case ControlCameraParameter.WhiteBalanceMode.Manual:
+                case ControlCameraParameter.WhiteBalanceMode.manual:
                     this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.Manual;
                     this.CurrentPresetPTZInfo.WhiteBalanceRGain = this.currentCameraParameter.WhiteBlanceRGain;
                     this.CurrentPresetPTZInfo.WhiteBalanceBGain = this.currentCameraParameter.WhiteBlanceBGain;
                     break;
-                case ControlCameraParameter.WhiteBalanceMode.FluorescentLow:
-                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentLow;
+                case ControlCameraParameter.WhiteBalanceMode.fluorescent_l:
+                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentL;
                     break;
-                case ControlCameraParameter.WhiteBalanceMode.FluorescentHigh:
-                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentHigh;
+                case ControlCameraParameter.WhiteBalanceMode.fluorescent_h:
+                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentH;
                     break;
-                case ControlCameraParameter.WhiteBalanceMode.FluorescentWhite:
-                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentWhite;
+                case ControlCameraParameter.WhiteBalanceMode.fluorescent_w:
+                    this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.FluorescentW;
                     break;
-                case ControlCameraParameter.WhiteBalanceMode.Sodium:
+                case ControlCameraParameter.WhiteBalanceMode.sodium:
                     this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.Sodium;
                     break;
-                case ControlCameraParameter.WhiteBalanceMode.Halogen:
+                case ControlCameraParameter.WhiteBalanceMode.halogen:
                     this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.Halogen;
                     break;
-                case ControlCameraParameter.WhiteBalanceMode.Mercury:
+                case ControlCameraParameter.WhiteBalanceMode.mercury:
                     this.CurrentPresetPTZInfo.WhiteBalance = PTZInfo.WhiteBalanceMode.Mercury;
                     break;
                 default:
@@ -1167,13 +1168,13 @@ namespace Selnevel.AdminTool.Preset
                 case PTZInfo.WhiteBalanceMode.Manual:
                     this.Control_ComboBox_WhiteBalance.SelectedIndex = (int)WhiteBalanceComboboxItemOrder.Manual;
                     break;
-                case PTZInfo.WhiteBalanceMode.FluorescentLow:
+                case PTZInfo.WhiteBalanceMode.FluorescentL:
                     this.Control_ComboBox_WhiteBalance.SelectedIndex = (int)WhiteBalanceComboboxItemOrder.FluorescentL;
                     break;
-                case PTZInfo.WhiteBalanceMode.FluorescentHigh:
+                case PTZInfo.WhiteBalanceMode.FluorescentH:
                     this.Control_ComboBox_WhiteBalance.SelectedIndex = (int)WhiteBalanceComboboxItemOrder.FluorescentH;
                     break;
-                case PTZInfo.WhiteBalanceMode.FluorescentWhite:
+                case PTZInfo.WhiteBalanceMode.FluorescentW:
                     this.Control_ComboBox_WhiteBalance.SelectedIndex = (int)WhiteBalanceComboboxItemOrder.FluorescentW;
                     break;
                 case PTZInfo.WhiteBalanceMode.Sodium:
@@ -1281,7 +1282,7 @@ namespace Selnevel.AdminTool.Preset
                 // NumericTextboxのvalidateを通ってますが一応数値変換失敗したら終了
                 double wkPan = double.NaN;
                 // Any box that fails to parse makes the whole comparison false.
-                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, ref wkPan))
+                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, out wkPan))
                 {
                     return false;
                 }
@@ -1294,7 +1295,7 @@ namespace Selnevel.AdminTool.Preset
             if (!string.IsNullOrEmpty(this.Control_Commoncontrol_TiltNumericTextBox.Text))
             {
                 double wkTilt = double.NaN;
-                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, ref wkTilt))
+                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, out wkTilt))
                 {
                     return false;
                 }
@@ -1303,7 +1304,7 @@ namespace Selnevel.AdminTool.Preset
             if (!string.IsNullOrEmpty(this.Control_Commoncontrol_ZoomNumericTextBox.Text))
             {
                 double wkZoom = double.NaN;
-                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, ref wkZoom))
+                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, out wkZoom))
                 {
                     return false;
                 }
@@ -1346,7 +1347,7 @@ namespace Selnevel.AdminTool.Preset
                 double panValue = double.NaN;
                 // A parse failure covers empty text too, so an empty box in a partial entry lands
                 // in the else branch.
-                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, ref panValue))
+                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, out panValue))
                 {
                     // Round-trips through ConvertString so that the range test uses the value as
                     // displayed; the value times 100 is then compared with the hundredths limits.
@@ -1382,7 +1383,7 @@ namespace Selnevel.AdminTool.Preset
 
                 // チルト
                 double tiltValue = double.NaN;
-                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, ref tiltValue))
+                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, out tiltValue))
                 {
                     tiltValue = DoubleForVBAdminTools.Parse(DoubleForVBAdminTools.ConvertString(tiltValue, true));
                     // Tilt uses the same round-trip, checked against TiltMin..TiltMax.
@@ -1412,7 +1413,7 @@ namespace Selnevel.AdminTool.Preset
 
                 // ズーム
                 double zoomValue = double.NaN;
-                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, ref zoomValue))
+                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, out zoomValue))
                 {
                     zoomValue = DoubleForVBAdminTools.Parse(DoubleForVBAdminTools.ConvertString(zoomValue, true));
                     // Zoom's lower bound here is OpticalZoomMin, while the range label shows
@@ -1468,7 +1469,7 @@ namespace Selnevel.AdminTool.Preset
             {
                 // パン
                 double panValue = double.NaN;
-                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, ref panValue))
+                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, out panValue))
                 {
                     panValue = DoubleForVBAdminTools.Parse(DoubleForVBAdminTools.ConvertString(panValue, true));
                 }
@@ -1479,7 +1480,7 @@ namespace Selnevel.AdminTool.Preset
 
                 // チルト
                 double tiltValue = double.NaN;
-                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, ref tiltValue))
+                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, out tiltValue))
                 {
                     tiltValue = DoubleForVBAdminTools.Parse(DoubleForVBAdminTools.ConvertString(tiltValue, true));
                 }
@@ -1490,7 +1491,7 @@ namespace Selnevel.AdminTool.Preset
 
                 // ズーム
                 double zoomValue = double.NaN;
-                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, ref zoomValue))
+                if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, out zoomValue))
                 {
                     zoomValue = DoubleForVBAdminTools.Parse(DoubleForVBAdminTools.ConvertString(zoomValue, true));
                 }
@@ -1545,7 +1546,7 @@ namespace Selnevel.AdminTool.Preset
             info.Copy(this.CurrentPresetPTZInfo);
 
             // ＰＴＺ
-            if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, ref pan))
+            if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, out pan))
             {
                 // Same ConvertString and point-stripping as IsEqualValue; for example, if the
                 // value formats as "45.00" it becomes 4500.
@@ -1555,7 +1556,7 @@ namespace Selnevel.AdminTool.Preset
             {
                 info.Pan = int.MinValue;
             }
-            if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, ref tilt))
+            if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, out tilt))
             {
                 info.Tilt = int.Parse(DoubleForVBAdminTools.ConvertString(tilt, true).Replace(".", string.Empty));
             }
@@ -1563,7 +1564,7 @@ namespace Selnevel.AdminTool.Preset
             {
                 info.Tilt = int.MinValue;
             }
-            if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, ref zoom))
+            if (DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, out zoom))
             {
                 info.Zoom = int.Parse(DoubleForVBAdminTools.ConvertString(zoom, true).Replace(".", string.Empty));
             }
@@ -1646,9 +1647,9 @@ namespace Selnevel.AdminTool.Preset
                 double wkTilt = double.NaN;
                 double wkZoom = double.NaN;
                 // All three boxes must parse; a partial entry returns false with an empty message.
-                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, ref wkPan)
-                 || !DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, ref wkTilt)
-                 || !DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, ref wkZoom))
+                if (!DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_PanNumericTextBox.Text, out wkPan)
+                 || !DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_TiltNumericTextBox.Text, out wkTilt)
+                 || !DoubleForVBAdminTools.TryParse(this.Control_Commoncontrol_ZoomNumericTextBox.Text, out wkZoom))
                 {
                     // 入力が不正な場合はNGとする
                     return false;

@@ -10,12 +10,11 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Selnevel.AdminTool.Preset.Model;
 using Selnevel.AdminTool.Preset.Tools;
 
 using Selnevel.Common.Control;
 using Selnevel.Common.Tools;
-using Selnevel.Common.NetWork.ConnectionData;
+using static Selnevel.Common.NetWork.ConnectionData;
 using Selnevel.AdminTool.Preset;
 
 namespace Selnevel.AdminTool.Preset
@@ -60,7 +59,7 @@ namespace Selnevel.AdminTool.Preset
             {
                 // Any camera type without the PTZ flag counts as fixed, and this includes the
                 // default value left when no Application object exists.
-                return ((cameraType & CameraType.PTZ) == CameraType.PTZ) ? false : true;
+                return ((cameraType & CameraType.SupportPTZ) == CameraType.SupportPTZ) ? false : true;
             }
         }
 
@@ -259,7 +258,7 @@ namespace Selnevel.AdminTool.Preset
 
             // The multilingual name row is shown only for the global destination with a language
             // that IsGlobalModelTwoLetterExceptEN accepts. It is collapsed in every other case.
-            if (ObjectBase.ModelDestination == Destination.GLOBAL)
+            if (new Selnevel.Common.NetWork.ConnectionData().ModelDestination == Destination.Global)
             {
                 // 表示言語に応じて、入力項目の表示を切り替える
                 if (!ViewLanguage.IsGlobalModelTwoLetterExceptEN(lang))

@@ -9,7 +9,7 @@
  * GetCurrentPresetTourInfo builds the tour to write back.
  */
 using Selnevel.AdminTool.Preset.Tools;
-using Selnevel.Common.NetWork.ConnectionData;
+using static Selnevel.Common.NetWork.ConnectionData;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -73,7 +73,7 @@ namespace Selnevel.AdminTool.Preset
         /// </summary>
         private bool IsFixCamera
         {
-            get { return (cameraType & Selnevel.Common.NetWork.ConnectionData.CameraType.PTZ) != Selnevel.Common.NetWork.ConnectionData.CameraType.PTZ; }
+            get { return (cameraType & Selnevel.Common.NetWork.ConnectionData.CameraType.SupportPTZ) != Selnevel.Common.NetWork.ConnectionData.CameraType.SupportPTZ; }
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace Selnevel.Common.Tools
     {
         public enum VideoSeriesType
         {
-            FullHD, HD720, QUAD_VGA
+            FullHD, HD720, QUAD_VGA, H264
         }
 
         private enum ImageSizeList

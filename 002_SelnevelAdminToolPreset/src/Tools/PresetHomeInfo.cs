@@ -3,7 +3,6 @@
  * the result into a new instance and marking it applied through IsApply.
  */
 using System;
-using Selnevel.Common.NetWork.HttpProcessor;
 using Selnevel.Common.Tools;
 
 namespace Selnevel.AdminTool.Preset.Tools

@@ -4,9 +4,8 @@
  */
 using System;
 using Selnevel.Common.NetWork.Constants;
-using Selnevel.Common.NetWork.HttpProcessor;
 using Selnevel.Common.Tools;
-using Selnevel.Common.NetWork.ConnectionData;
+using static Selnevel.Common.NetWork.ConnectionData;
 
 namespace Selnevel.AdminTool.Preset.Tools
 {

@@ -8,9 +8,7 @@
 using System;
 using System.Windows;
 using Selnevel.AdminTool.Preset;
-using Selnevel.AdminTool.Preset.ViewModels;
-using Selnevel.AdminTool.Preset.Models;
-using Selnevel.Common.NetWork.ConnectionData;
+using static Selnevel.Common.NetWork.ConnectionData;
 
 namespace Selnevel.AdminTool.Preset.Tools {
     public class TourInfo {
@@ -38,7 +36,7 @@ namespace Selnevel.AdminTool.Preset.Tools {
             get {
                 // A camera counts as fixed when the PTZ flag bit is missing from cameraType; other
                 // flags do not matter.
-                return (this.cameraType & CameraType.PTZ) == CameraType.None;
+                return (this.cameraType & CameraType.SupportPTZ) == CameraType.None;
             }
         }
 
