@@ -218,7 +218,7 @@ namespace Selnevel.Common.Tools
 
             if (this.DownloadCompleted != null)
             {
-                this.DownloadCompleted((DownloadResult)e.Result);
+                this.DownloadCompleted(e.Error != null ? DownloadResult.OtherError : (DownloadResult)e.Result);
             }
         }
 
