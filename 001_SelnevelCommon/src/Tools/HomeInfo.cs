@@ -2,7 +2,7 @@
  * Builds a HomeInfo from the device's home position fields, read at fixed indexes 0 to 10. Each
  * group of settings is read only when the array is long enough to hold it. A shorter reply fills
  * the leading groups and leaves the rest at the PTZInfo defaults, and a null array gives an
- * all-default object.
+ * all-default object. Format gives any PTZInfo back as the fields in the same layout.
  */
 using System;
 using Selnevel.Common.NetWork;
@@ -70,6 +70,38 @@ namespace Selnevel.Common.Tools
                 }
             }
             return homeInfo;
+        }
+
+        /// <summary>
+        /// The fields Parse reads, in its order, from any PTZInfo: an unset position gives an empty
+        /// field and a set one the camera's decimal text of its hundredths (1234 gives "12.34"). The
+        /// shade mode is 0 for Off, 1 with the level for LV1 to LV7 and 2 for Auto.
+        /// </summary>
+        public static string[] Format(PTZInfo info)
+        {
+            bool isShadeLevel = info.ShadeCorrection != ShadeCorrectionMode.Off && info.ShadeCorrection != ShadeCorrectionMode.Auto;
+            return new string[]
+            {
+                FormatPosition(info.Pan),
+                FormatPosition(info.Tilt),
+                FormatPosition(info.Zoom),
+                (info.ShadeCorrection == ShadeCorrectionMode.Off) ? "0" : (isShadeLevel ? "1" : "2"),
+                isShadeLevel ? ((int)info.ShadeCorrection).ToString() : "0",
+                ((int)info.WhiteBalance).ToString(),
+                info.WhiteBalanceRGain.ToString(),
+                info.WhiteBalanceBGain.ToString(),
+                info.Brightness.ToString(),
+                ((int)info.Focus).ToString(),
+                info.FocusValue.ToString(),
+            };
+        }
+
+        /// <summary>
+        /// 位置（1/100度）をカメラの文字列にする（未設定は空）
+        /// </summary>
+        private static string FormatPosition(int value)
+        {
+            return (value == int.MinValue) ? string.Empty : DoubleForVBAdminTools.ConvertString(value / 100d);
         }
     }
 }

@@ -3,9 +3,10 @@
  * destination. For China models the multilingual name field is absent, so every later field sits
  * one index earlier. Groups are read in order through a running index i, each only when the array
  * reaches that group's required length. A short reply fills the leading groups and leaves the rest
- * at the PTZInfo defaults.
+ * at the PTZInfo defaults. Format gives any PTZInfo back as the fields in the same layout.
  */
 using System;
+using System.Collections.Generic;
 using Selnevel.Common.NetWork;
 
 namespace Selnevel.Common.Tools
@@ -141,6 +142,25 @@ namespace Selnevel.Common.Tools
             }
 
             return preset;
+        }
+
+        /// <summary>
+        /// The fields Parse reads, in its order, from any PTZInfo: "1" or "0" for the applied flag,
+        /// the name, the multilingual name (left out for China), the camera number and then the
+        /// fields of HomeInfo.Format, which follow in the same order.
+        /// </summary>
+        public static string[] Format(PTZInfo info, ConnectionData.Destination modelDestination)
+        {
+            List<string> strInfos = new List<string>();
+            strInfos.Add(info.IsApply ? "1" : "0");
+            strInfos.Add(info.PresetName ?? string.Empty);
+            if (modelDestination != ConnectionData.Destination.China)
+            {
+                strInfos.Add(info.PresetNameML ?? string.Empty);
+            }
+            strInfos.Add(info.CameraNum.ToString());
+            strInfos.AddRange(HomeInfo.Format(info));
+            return strInfos.ToArray();
         }
     }
 }

@@ -3,7 +3,7 @@
  * comma-separated schedule of stops, whether tour times are set, and the start and stop hour and
  * minute. The constructor takes the camera type from the running WPF App. Parse uses that type to
  * choose between the fixed and PTZ schedule formats. Each schedule entry becomes a TourMember,
- * whose setters clamp the values and flag any rounding.
+ * whose setters clamp the values and flag any rounding. Format gives the seven fields back.
  */
 using System;
 using System.Windows;
@@ -103,6 +103,34 @@ namespace Selnevel.AdminTool.Preset.Tools {
                 }
             }
             return tourInfo;
+        }
+
+        /// <summary>
+        /// The seven fields Parse reads, in its order. Each schedule entry is followed by a comma,
+        /// and its middle part is the speed byte of the PTZ layout (pan/tilt speed in the high four
+        /// bits, the camera's zoom speed in the low four) or the move speed of the fixed layout.
+        /// </summary>
+        public String[] Format() {
+            String tourSchedule = String.Empty;
+            if (this.TourSchedule != null) {
+                foreach (TourMember member in this.TourSchedule) {
+                    if (this.IsFixCamera) {
+                        tourSchedule += member.PresetNumber + ":" + member.MoveSpeed + ":" + member.PauseTimeFix + ",";
+                    }
+                    else {
+                        tourSchedule += member.PresetNumber + ":" + ((member.RealPanTiltSpeed << 4) | member.RealZoomSpeed) + ":" + member.PauseTimePTZ + ",";
+                    }
+                }
+            }
+            return new String[] {
+                this.AutoTour.ToString(),
+                tourSchedule,
+                this.IsSetupTourTimes ? "1" : "0",
+                this.StartHour.ToString(),
+                this.StartMinute.ToString(),
+                this.StopHour.ToString(),
+                this.StopMinute.ToString(),
+            };
         }
 
         /// <summary>
