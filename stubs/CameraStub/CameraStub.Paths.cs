@@ -81,7 +81,7 @@ namespace Selnevel.Stubs
         {
             lock (gate)
             {
-                values = Defaults.Split(' ').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
+                values = (Defaults + " " + PresetDefaults).Split(' ').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
                 version++;
             }
         }
