@@ -1,43 +1,27 @@
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Threading;
 using Selnevel.AdminTool.Preset.Tools;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.NetWork.AdminSet;
 using Selnevel.Common.NetWork.WVHttp;
 using Selnevel.Common.Tools;
-using Selnevel.Stubs;
 using Xunit;
 
 namespace Selnevel.Tests
 {
     // What the Preset program saves goes to the stand-in through admin/-set- and comes back
     // through info.cgi in the layout its Parse methods read.
-    public class PresetSettingRoundTripTests : System.IDisposable
+    public class PresetSettingRoundTripTests : CameraTestBase
     {
-        readonly CameraStub stub = new CameraStub(0, "admin", "secret");
-        readonly ConnectionData connection;
-
-        public PresetSettingRoundTripTests()
-        {
-            stub.Start();
-            connection = new ConnectionData((ConnectionData)null) { HostName = "127.0.0.1:" + stub.Port, UserName = "admin", Password = "secret" };
-        }
-
-        public void Dispose() => stub.Stop();
-
-        // The sign-in scheme is learned from the camera's challenge, as the program does.
-        static RequestSettings Settings() => new RequestSettings { AuthenticMethodForCamera = RequestSettings.AuthenticMethodType.Unknown };
-
         CameraInformation WriteAndRead(string[] settings)
         {
-            Assert.True(new AdminSet(connection).DoAdminSetSync(new AdminSetParameter { Settings = settings }, Settings()));
-            var info = new CameraInformation(connection);
-            var done = new ManualResetEventSlim();
-            info.CameraInformationCompleted = c => done.Set();
-            Assert.True(info.StartCameraInformation(null, null, CameraInformation.CameraInformationType.None, -1, Settings()));
-            Assert.True(done.Wait(10000));
-            return info;
+            Assert.True(new AdminSet(Conn()).DoAdminSetSync(new AdminSetParameter { Settings = settings }, Settings()));
+            var info = new CameraInformation(Conn());
+            return Get<CameraInformation>(info, done =>
+            {
+                info.CameraInformationCompleted = done.Invoke;
+                return info.StartCameraInformation(null, null, CameraInformation.CameraInformationType.None, -1, Settings());
+            });
         }
 
         static object[] Fields(PTZInfo p) => new object[] { p.IsApply, p.PresetName, p.PresetNameML, p.CameraNum, p.Pan, p.Tilt, p.Zoom,
@@ -107,8 +91,8 @@ namespace Selnevel.Tests
         [Fact]
         public void ReadsTheViewRestrictionAndTheVideoSeries()
         {
-            stub["c.1.view.restriction"] = "on";
-            stub["c.1.view.restriction.bottom"] = "";
+            Cam["c.1.view.restriction"] = "on";
+            Cam["c.1.view.restriction.bottom"] = "";
             var read = WriteAndRead(new[] { "video.series=HD720" });
             var area = PresetSettingKeys.GetVisibleAreaInfo(read);
             Assert.Equal(new object[] { true, 1000, int.MinValue, 100 }, new object[] { area.IsApply, area.Top, area.Bottom, area.Tele });
