@@ -60,7 +60,8 @@ namespace Selnevel.Tests
             Assert.Equal(Samples, frames.Select(f => f.Data));
             Assert.Equal(new[] { 33.333, 16.667, 16.667 }, frames.Select(f => Math.Round(f.Duration, 3)));
             Assert.Equal(new[] { true, false, true }, frames.Select(f => f.IsKeyFrame));
-            Assert.InRange((frames[1].Time - frames[0].Time).TotalMilliseconds, 32.5, 34);
+            Assert.Equal(x.VideoStartTime, frames[0].Time);
+            Assert.Equal(TimeSpan.FromTicks(333333), frames[1].Time - frames[0].Time);
             Assert.Equal("avc1", Encoding.ASCII.GetString(frames[2].CodecInformation, 4, 4));
         }
 

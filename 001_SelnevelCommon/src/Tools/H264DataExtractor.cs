@@ -335,7 +335,7 @@ namespace Selnevel.Common.Tools
             Track track = this.h264Data.Tracks[0];
             Sample[] chunk = track.Samples;
 
-            DateTime frameTime = track.CreationTime;
+            DateTime frameTime = this.VideoStartTime;
 
             videoFrames = new Frame[track.SampleCount];
 
@@ -356,7 +356,7 @@ namespace Selnevel.Common.Tools
 
                     Array.Copy(this.h264Data.Data, (long)chunk[i].ChunkOffset, videoFrames[i].Data, 0, videoFrames[i].Data.LongLength);
 
-                    frameTime = frameTime.AddMilliseconds(frameDur);
+                    frameTime = frameTime.AddTicks((long)Math.Round(frameDur * TimeSpan.TicksPerMillisecond));
                 }
             }
 
