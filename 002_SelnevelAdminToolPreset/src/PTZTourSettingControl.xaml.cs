@@ -195,8 +195,8 @@ namespace Selnevel.AdminTool.Preset {
             // If parsing fails, val stays 0 and is then raised to the slider minimum; for example
             // "abc" or an empty box becomes the Minimum.
             int.TryParse(this.Control_Commoncontrol_PauseTimeNumericTextBox.Text, out val);
-            // For a range of 0 to 30, 45 becomes 30 and -3 becomes 0; only the text box is
-            // rewritten, the slider value is not set here.
+            // For a range of 0 to 120, 145 becomes 120 and -3 becomes 0; only the text box is
+            // rewritten, and its binding carries the value to the slider.
             val = Math.Max(val, (int)this.Control_Slider_PauseTime.Minimum);
             val = Math.Min(val, (int)this.Control_Slider_PauseTime.Maximum);
             this.Control_Commoncontrol_PauseTimeNumericTextBox.Text = val.ToString();

@@ -4,9 +4,10 @@
  * the camera's settings from a finished info.cgi reply (keys of PresetSettingKeys), and a live
  * information stream feeds the PTZ, fixed and tour child controls. A session opened at start holds
  * the control right, through which a control's preview moves the camera to the last values that
- * control reported. Save writes what the shown tab returns through admin/-set- and reads the
- * settings again. The window also declares the delegate types through which the controls ask it
- * to preview, move or show the preview frame, select the setting tab and enable the save button.
+ * control reported (a preset tab's preview, what that tab shows). Save writes what the shown tab
+ * returns through admin/-set- and reloads from the camera only what it wrote. The window also
+ * declares the delegate types through which the controls ask it to preview, move or show the
+ * preview frame, select the setting tab and enable the save button.
  */
 using System;
 using System.Windows;
@@ -76,11 +77,10 @@ namespace Selnevel.AdminTool.Preset
         private string sessionID = string.Empty;
 
         /// <summary>
-        /// The last values each control reported through SetPreviewFramePosition, with its
-        /// isUseZoom flag; its preview moves the camera there.
+        /// The last values each control reported through SetPreviewFramePosition, with the tour
+        /// control's isUseZoom flag; its preview moves the camera there.
         /// </summary>
         private PresetPTZInfo presetSettingPreviewInfo;
-        private bool isPresetSettingPreviewUseZoom;
         private PresetPTZInfo tourSettingPreviewInfo;
         private bool isTourSettingPreviewUseZoom;
 
@@ -91,6 +91,8 @@ namespace Selnevel.AdminTool.Preset
         private bool isEnabledSavePresetSetting;
         private bool isEnabledSaveTourSetting;
 
+        /// <summary> What the last save wrote: null before any (both tabs are loaded), true for the preset tab, false for the tour </summary>
+        private bool? isPresetSettingSaved;
         /// <summary> 耐久性チェック済みかどうか（GetCurrentPresetTourInfoに渡す） </summary>
         private bool isCheckDurabilityAlready;
         /// <summary> 画面を閉じたかどうか </summary>
@@ -181,9 +183,16 @@ namespace Selnevel.AdminTool.Preset
             {
                 presetInfos[i] = PresetPTZInfo.Parse(PresetSettingKeys.GetPresetStrings(cameraInfo, i + 1, modelDestination), modelDestination);
             }
-            this.Control_UserControl_Setting.SetPresetList(presetInfos, PresetHomeInfo.Parse(PresetSettingKeys.GetHomeStrings(cameraInfo)), PresetSettingKeys.GetVisibleAreaInfo(cameraInfo));
-            this.Control_UserControl_TourSetting.SetPresetList(presetInfos);
-            this.Control_UserControl_TourSetting.SetPresetTourInfo(TourInfo.Parse(PresetSettingKeys.GetTourStrings(cameraInfo)));
+            // After a save only what it wrote is reloaded, so the other tab keeps its unsaved edits.
+            if (this.isPresetSettingSaved != false)
+            {
+                this.Control_UserControl_Setting.SetPresetList(presetInfos, PresetHomeInfo.Parse(PresetSettingKeys.GetHomeStrings(cameraInfo)), PresetSettingKeys.GetVisibleAreaInfo(cameraInfo));
+                this.Control_UserControl_TourSetting.SetPresetList(presetInfos);
+            }
+            if (this.isPresetSettingSaved != true)
+            {
+                this.Control_UserControl_TourSetting.SetPresetTourInfo(TourInfo.Parse(PresetSettingKeys.GetTourStrings(cameraInfo)));
+            }
         }
 
         #endregion 公開メソッド
@@ -206,9 +215,10 @@ namespace Selnevel.AdminTool.Preset
 
             // SettingControl reports its shown values through SetPreviewFramePosition; while its
             // save button is enabled they are an unsaved edit of the selected preset, which the
-            // tour control uses in place of the camera's values for that preset.
+            // tour control uses in place of the camera's values for that preset. Otherwise it gets
+            // no index, and the camera's values are used.
             this.Control_UserControl_Setting.TabChanged();
-            this.Control_UserControl_TourSetting.TabChanged(this.Control_UserControl_Setting.CurrentSelectedPresetIndex, this.isEnabledSavePresetSetting ? this.presetSettingPreviewInfo : null);
+            this.Control_UserControl_TourSetting.TabChanged(this.isEnabledSavePresetSetting ? this.Control_UserControl_Setting.CurrentSelectedPresetIndex : -1, this.isEnabledSavePresetSetting ? this.presetSettingPreviewInfo : null);
 
             this.Control_Button_Save.IsEnabled = this.IsSelectedPresetSettingTab ? this.isEnabledSavePresetSetting : this.isEnabledSaveTourSetting;
         }
@@ -287,7 +297,6 @@ namespace Selnevel.AdminTool.Preset
         private void SetPreviewFramePositionPresetSetting(PresetPTZInfo presetInfo, bool isUseZoom)
         {
             this.presetSettingPreviewInfo = presetInfo;
-            this.isPresetSettingPreviewUseZoom = isUseZoom;
         }
 
         private void SetPreviewFramePositionTourSetting(PresetPTZInfo presetInfo, bool isUseZoom)
@@ -298,7 +307,9 @@ namespace Selnevel.AdminTool.Preset
 
         private void PreviewPresetSetting()
         {
-            this.PreviewCamera(this.presetSettingPreviewInfo, this.isPresetSettingPreviewUseZoom);
+            // TabChanged reports what the screen shows: the PTZ boxes, or a fixed camera's shown info.
+            this.Control_UserControl_Setting.TabChanged();
+            this.PreviewCamera(this.presetSettingPreviewInfo, true);
         }
 
         private void PreviewTourSetting()
@@ -351,6 +362,7 @@ namespace Selnevel.AdminTool.Preset
                 if (presetInfo != null)
                 {
                     int index = this.Control_UserControl_Setting.CurrentSelectedPresetIndex;
+                    this.isPresetSettingSaved = true;
                     ConnectionData.Destination modelDestination = this.connectionData.ModelDestination;
                     this.WriteSettings((index == -1)
                         ? PresetSettingKeys.GetHomeSettings(HomeInfo.Format(presetInfo))
@@ -383,6 +395,7 @@ namespace Selnevel.AdminTool.Preset
             TourInfo tourInfo = this.Control_UserControl_TourSetting.GetCurrentPresetTourInfo(controlDiagnoseParameter.PanCount, controlDiagnoseParameter.TiltCount, ref this.isCheckDurabilityAlready);
             if (tourInfo != null)
             {
+                this.isPresetSettingSaved = false;
                 this.WriteSettings(PresetSettingKeys.GetTourSettings(tourInfo.Format()));
             }
         }
@@ -392,7 +405,7 @@ namespace Selnevel.AdminTool.Preset
         /// </summary>
         private void AdminSetCompleted(AdminSetParameter param, string outputString)
         {
-            // The settings are read again, so the controls compare later edits with what the camera holds.
+            // What was written is read again, so the controls compare later edits with what the camera holds.
             this.cameraInformation.StartCameraInformation(null, null, CameraInformation.CameraInformationType.None, -1, this.requestSettings);
         }
 
