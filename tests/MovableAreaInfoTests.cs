@@ -21,6 +21,7 @@ namespace Selnevel.Tests
         [InlineData(300, 6000, 300)]
         [InlineData(6000, 6000, 100)]
         [InlineData(int.MinValue, int.MinValue, 100)]
+        [InlineData(int.MinValue, 6000, 100)]
         public void PresetZoomMinPrefersTheOpticalMinimum(int opticalZoomMin, int zoomMax, int expected)
         {
             MovableAreaInfo area = new MovableAreaInfo { ZoomMin = 100, OpticalZoomMin = opticalZoomMin, ZoomMax = zoomMax };

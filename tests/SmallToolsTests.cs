@@ -51,6 +51,24 @@ namespace Selnevel.Tests
             Assert.True(Run(name, Tool.Other, null));
         }
 
+        // End gives the mutex up wholly: a program that ends and goes on running holds no start.
+        [Fact]
+        public void EndFreesTheNameWhileTheThreadGoesOn()
+        {
+            string name = "SelnevelTests-" + Guid.NewGuid();
+            bool free = false;
+            var thread = new Thread(() =>
+            {
+                var program = new ExclusiveStartControl { MutexName = name };
+                program.Start(Tool.Other);
+                program.End();
+                free = program.CheckConflict(Tool.Other);
+            });
+            thread.Start();
+            thread.Join();
+            Assert.True(free);
+        }
+
         // The log and record tools hold their own names (base name plus "_Log" / "_Record").
         [Fact]
         public void LogAndRecordToolsAreCheckedUnderTheirOwnNames()

@@ -115,7 +115,6 @@ namespace Selnevel.AdminTool.Preset {
         public PTZTourSettingControl() {
             InitializeComponent();
 
-            this.Control_ComboBox_PanTiltSpeed.SelectedIndex = 0;
             // Pan/tilt entries are added in the order Slow, Normal, Fast, which fixes the meaning
             // of PanTiltSpeed values 0, 1 and 2.
             ComboBoxItem cbi1 = new ComboBoxItem();
@@ -132,8 +131,9 @@ namespace Selnevel.AdminTool.Preset {
             cbi3.Name = "Control_ComboBoxItem_PTSpeedFast";
             cbi3.Content = (string)this.FindResource("Other_PTSpeedFast");
             this.Control_ComboBox_PanTiltSpeed.Items.Add(cbi3);
+            // Selected once the entries are there; an index set on the empty list is dropped.
+            this.Control_ComboBox_PanTiltSpeed.SelectedIndex = 0;
 
-            this.Control_ComboBox_ZoomSpeed.SelectedIndex = 0;
             // Zoom has only two entries, Slow at 0 and Fast at 1, so 2 is not a valid zoom speed.
             ComboBoxItem cbi4 = new ComboBoxItem();
             cbi4.Name = "Control_ComboBoxItem_ZSpeedSlow";
@@ -144,6 +144,7 @@ namespace Selnevel.AdminTool.Preset {
             cbi5.Name = "Control_ComboBoxItem_ZSpeedFast";
             cbi5.Content = (string)this.FindResource("Other_ZSpeedFast");
             this.Control_ComboBox_ZoomSpeed.Items.Add(cbi5);
+            this.Control_ComboBox_ZoomSpeed.SelectedIndex = 0;
         }
 
         #endregion

@@ -681,8 +681,8 @@ namespace Selnevel.Common.Control
 
         /// <summary>
         /// Steps the given box by one through the same formatters as the spin buttons, but it
-        /// checks only this box rather than all five. Non-numeric text becomes "00", and the
-        /// LostFocus raised afterwards by the caller then normalizes it.
+        /// checks only this box rather than all five. Non-numeric text becomes "01" for month
+        /// and day and "00" for the time fields, as TimeLostFocus resets it.
         /// </summary>
         private void OnUpDownKeyPressed(object sender, Key key)
         {
@@ -741,7 +741,7 @@ namespace Selnevel.Common.Control
                 }
                 else
                 {
-                    textBox.Text = IDS_MINVAL;
+                    textBox.Text = (textBox.Equals(Control_TextBox_Month) == true || textBox.Equals(Control_TextBox_Day) == true) ? IDS_DATE_MINVAL : IDS_MINVAL;
                 }
             }
         }
@@ -827,8 +827,9 @@ namespace Selnevel.Common.Control
             {
                 for (int i = 0; i < strNum.Length; i++)
                 {
-                    // char.IsNumber accepts any Unicode numeric character, not only ASCII 0–9.
-                    if (char.IsNumber(strNum, i) == false)
+                    // Only ASCII 0–9, the digits int.TryParse reads; full-width digits typed
+                    // through an IME count as invalid.
+                    if (strNum[i] < '0' || strNum[i] > '9')
                     {
                         return false;
                     }

@@ -2,7 +2,7 @@
  * Drives a sign-in panel with two modes. In the default proxy mode the user enters host, port, an
  * SSL choice, credentials and proxy credentials. When IsAudioControl is set, or the control runs
  * with a browser source URI, Open hides the host, port and proxy rows, and HostName and PortNumber
- * come from that URI instead. Callers set IsAudioControl, call Open and wait for Closed: true
+ * come from that URI, when there is one, instead. Callers set IsAudioControl, call Open and wait for Closed: true
  * means OK stored the inputs in the public properties, false means Cancel put the boxes back to
  * the last stored values.
  */
@@ -95,9 +95,9 @@ namespace Selnevel.Common.Control
                 this.Control_StackPanel_ProxyAuth.Visibility = Visibility.Collapsed;
 
                 // 中国専用機(エコ)は暗号化領域自体が無い
-                if (this.Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed)
+                if (this.Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed && BrowserInteropHelper.Source != null)
                 {
-                    // The SSL box mirrors the page's scheme. A change of IsChecked also runs the
+                    // The SSL box mirrors the page's scheme, when there is a page. A change of IsChecked also runs the
                     // SSL handler, which rewrites the hidden port box.
                     this.Control_CheckBox_IsUseSSL.IsChecked = BrowserInteropHelper.Source.Scheme == "https" ? true : false;
                 }
@@ -159,8 +159,11 @@ namespace Selnevel.Common.Control
                 if (this.Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed)
                 {
                     // Setting IsChecked raises Checked or Unchecked when the value changes, and
-                    // that handler replaces the port box text with 443 or 80.
+                    // that handler replaces the port box text with 443 or 80, so the port filled
+                    // above is put back.
+                    string filledPortNumber = this.Control_CommonControl_PortNumber.Text;
                     this.Control_CheckBox_IsUseSSL.IsChecked = CD.ConnectType == ConnectionData.ConnectionType.SSL;
+                    this.Control_CommonControl_PortNumber.Text = filledPortNumber;
                     this.Control_CheckBox_IsUseSSL.IsEnabled = !(bool)isFailedAuthAdminTool;
                 }
             }
@@ -187,13 +190,14 @@ namespace Selnevel.Common.Control
 
         /// <summary>
         /// Proxy mode returns the host stored by OK (an IPv6 literal in brackets); otherwise it
-        /// returns the host part of the browser source URI, whatever the box holds.
+        /// returns the host part of the browser source URI, whatever the box holds, or the stored host
+        /// when there is no URI.
         /// </summary>
         public string HostName
         {
             get
             {
-                if (this.IsProxyAuthVersion)
+                if (this.IsProxyAuthVersion || BrowserInteropHelper.Source == null)
                 {
                     return this.hostName;
                 }
@@ -229,13 +233,13 @@ namespace Selnevel.Common.Control
 
         /// <summary>
         /// Outside proxy mode the port comes from the URI, which reports the scheme's default port,
-        /// e.g. 443 for https, when none is written.
+        /// e.g. 443 for https, when none is written; with no URI the stored port is returned.
         /// </summary>
         public string PortNumber
         {
             get
             {
-                if (this.IsProxyAuthVersion)
+                if (this.IsProxyAuthVersion || BrowserInteropHelper.Source == null)
                 {
                     return this.portNumber;
                 }
@@ -432,7 +436,7 @@ namespace Selnevel.Common.Control
             }
 
             // Host and port are focused only in proxy mode, because they are hidden otherwise.
-            if (string.IsNullOrEmpty(this.Control_TextBox_HostName.Text))
+            if (this.IsProxyAuthVersion && string.IsNullOrEmpty(this.Control_TextBox_HostName.Text))
             {
                 if (this.IsProxyAuthVersion)
                 {
@@ -440,7 +444,7 @@ namespace Selnevel.Common.Control
                     this.Control_TextBox_HostName.SelectAll();
                 }
             }
-            else if (string.IsNullOrEmpty(this.Control_CommonControl_PortNumber.Text))
+            else if (this.IsProxyAuthVersion && string.IsNullOrEmpty(this.Control_CommonControl_PortNumber.Text))
             {
                 if (this.IsProxyAuthVersion)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
 using System.Windows;
@@ -194,7 +195,7 @@ namespace Selnevel.Common.NetWork
                         // cookiePassword
                         try
                         {
-                            Password = encoding.GetString(Convert.FromBase64String(dataList[1]));
+                            Password = UnprotectPassword(dataList[1]);
                         }
                         catch (FormatException)
                         {
@@ -253,7 +254,7 @@ namespace Selnevel.Common.NetWork
                         // ProxyPassword
                         try
                         {
-                            ProxyPassword = encoding.GetString(Convert.FromBase64String(dataList[5]));
+                            ProxyPassword = UnprotectPassword(dataList[5]);
                         }
                         catch (FormatException)
                         {
@@ -279,7 +280,7 @@ namespace Selnevel.Common.NetWork
                         // cookiePassword
                         try
                         {
-                            Password = encoding.GetString(Convert.FromBase64String(dataList[2]));
+                            Password = UnprotectPassword(dataList[2]);
                         }
                         catch (FormatException)
                         {
@@ -342,7 +343,7 @@ namespace Selnevel.Common.NetWork
                         // ProxyPassword
                         try
                         {
-                            ProxyPassword = encoding.GetString(Convert.FromBase64String(dataList[7]));
+                            ProxyPassword = UnprotectPassword(dataList[7]);
                         }
                         catch (FormatException)
                         {
@@ -369,7 +370,7 @@ namespace Selnevel.Common.NetWork
 
                 // 保存データ
                 dataList.Add(UserName);
-                dataList.Add(Convert.ToBase64String(encoding.GetBytes(Password)));
+                dataList.Add(ProtectPassword(Password));
             }
             else // デスクトップから起動した場合
             {
@@ -378,7 +379,7 @@ namespace Selnevel.Common.NetWork
 
                 dataList.Add(HostName);
                 dataList.Add(UserName);
-                dataList.Add(Convert.ToBase64String(encoding.GetBytes(Password)));
+                dataList.Add(ProtectPassword(Password));
                 dataList.Add((ConnectType == ConnectionType.SSL) ? "1" : "0");
             }
             dataList.Add(((Int32)CamType).ToString());
@@ -389,7 +390,7 @@ namespace Selnevel.Common.NetWork
             if (!String.IsNullOrEmpty(ProxyUserName))
             {
                 dataList.Add(ProxyUserName);
-                dataList.Add(Convert.ToBase64String(encoding.GetBytes(ProxyPassword)));
+                dataList.Add(ProtectPassword(ProxyPassword));
             }
 
             // レジストリに保存する
@@ -469,6 +470,30 @@ namespace Selnevel.Common.NetWork
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// パスワードを現在のユーザーだけが復号できるよう(DPAPI)暗号化し、Base64 にする
+        /// </summary>
+        private String ProtectPassword(String password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(encoding.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// ProtectPassword で保存したパスワードを戻す。暗号化前の形式(UTF-8 の Base64)もそのまま読む
+        /// </summary>
+        private String UnprotectPassword(String data)
+        {
+            Byte[] bytes = Convert.FromBase64String(data);
+            try
+            {
+                return encoding.GetString(ProtectedData.Unprotect(bytes, null, DataProtectionScope.CurrentUser));
+            }
+            catch (CryptographicException)
+            {
+                return encoding.GetString(bytes);
+            }
         }
         #endregion
         #endregion [[ INSTANCE ]]

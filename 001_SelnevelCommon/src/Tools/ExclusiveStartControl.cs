@@ -24,6 +24,9 @@ namespace Selnevel.Common.Tools
         //Mutexクラスの変数
         Mutex mutex;
 
+        // Start が初期所有権を得たかどうか
+        bool isInitiallyOwned;
+
         /// <summary>
         ///  ミューテックス名
         /// </summary>
@@ -74,6 +77,7 @@ namespace Selnevel.Common.Tools
             if (mutex == null)
             {
                 mutex = new Mutex(true, mutexName, out ret);
+                isInitiallyOwned = ret;
             }
 
             return ret;
@@ -91,6 +95,11 @@ namespace Selnevel.Common.Tools
                     if (mutex.WaitOne(0))
                     {
                         mutex.ReleaseMutex();
+                        if (isInitiallyOwned)
+                        {
+                            // WaitOne は所有済みのミューテックスを再帰的に取得するため、初期所有分も解放する
+                            mutex.ReleaseMutex();
+                        }
                     }
                 }
                 catch (AbandonedMutexException)

@@ -63,15 +63,21 @@ namespace Selnevel.Common.Tools
             IntPtr handle = NativeMethods.CreateActCtx(ref actCtx);
             // CreateActCtx returns -1 on failure. In that case nothing is activated and
             // MSVCR80.dll is not loaded here.
-            if (handle.ToInt32() != -1)
+            if (handle.ToInt64() != -1)
             {
                 IntPtr cookie;
                 NativeMethods.ActivateActCtx(handle, out cookie);
-                // The call only makes the loader resolve MSVCR80.dll while the context is active,
-                // and its result is ignored.
-                NativeMethods.atoi("0");
-                NativeMethods.DeactivateActCtx(0, cookie);
-                NativeMethods.ReleaseActCtx(handle);
+                try
+                {
+                    // The call only makes the loader resolve MSVCR80.dll while the context is
+                    // active, and its result is ignored.
+                    NativeMethods.atoi("0");
+                }
+                finally
+                {
+                    NativeMethods.DeactivateActCtx(0, cookie);
+                    NativeMethods.ReleaseActCtx(handle);
+                }
             }        
         }
     }

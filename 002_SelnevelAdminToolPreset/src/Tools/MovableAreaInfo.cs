@@ -41,10 +41,9 @@ namespace Selnevel.AdminTool.Preset.Tools
         {
             get
             {
-                // Returns OpticalZoomMin unless it equals ZoomMax, in which case ZoomMin is
-                // returned; for example, OpticalZoomMin 10 and ZoomMax 10 give ZoomMin. If both
-                // are still Int32.MinValue they are equal, so ZoomMin is returned.
-                if (this.OpticalZoomMin != this.ZoomMax)
+                // Returns OpticalZoomMin unless it equals ZoomMax or is not set, in which case
+                // ZoomMin is returned; for example, OpticalZoomMin 10 and ZoomMax 10 give ZoomMin.
+                if (this.OpticalZoomMin != this.ZoomMax && this.OpticalZoomMin != Int32.MinValue)
                 {
                     return this.OpticalZoomMin;
                 }
