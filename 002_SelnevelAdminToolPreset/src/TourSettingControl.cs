@@ -115,8 +115,6 @@ namespace Selnevel.AdminTool.Preset
             // This is a format string whose {0} SetPresetList replaces with the 1-based preset
             // number.
             presetTitle = (string)this.FindResource("Other_Preset");
-            // 自動プリセットツアーの「使用しない」を選択状態にする
-            this.Control_ComboBox_AutoPresetTour.SelectedIndex = 0;
             // The order of these items matters, because an item's index is the AutoTour value.
             // Index 0 is the not-used choice, which disables the main panel, and SetPresetTourInfo
             // and GetCurrentPresetTourInfo map AutoTour straight to this index.
@@ -132,6 +130,8 @@ namespace Selnevel.AdminTool.Preset
             everyTimeItem.Name = "Control_ComboBoxItem_AutoPresetTourEveryTime";
             everyTimeItem.Content = (string)this.FindResource("Other_AutoPresetTourEveryTime");
             this.Control_ComboBox_AutoPresetTour.Items.Add(everyTimeItem);
+            // 自動プリセットツアーの「使用しない」を選択状態にする(項目の追加後: 空のリストでは選択されない)
+            this.Control_ComboBox_AutoPresetTour.SelectedIndex = 0;
             // 時刻設定を時分入力にしておく
             this.Control_DateTimeEditSpinControl_StartTime.OnlyHourMinute();
             // Both time fields accept hours and minutes only, and their Hour and Minute strings
