@@ -268,7 +268,7 @@ namespace Selnevel.Common.Tools
                 Array.Copy(sample0, i + 4, check, 0, check.Length);
                 if (Encoding.ASCII.GetString(check) == "avcC")
                 {
-                    for (; i < sample0.LongLength; i++)
+                    for (i += 8; i < sample0.LongLength; i++)
                     {
                         if ((i - 2) < 0)
                         {

@@ -232,7 +232,7 @@ namespace Selnevel.Common.Tools
                 if (((index = Seek(dataBuffer, mdiaIndex, "hdlr")) < 0) ||
                     ((type = GetTrackTypeFromMDIA_HDLRAtom(dataBuffer, index)) == FileData.TrackType.None))
                 {
-                    break;
+                    continue;
                 }
 
                 if (((index = Seek(dataBuffer, mdiaIndex, "mdhd")) < 0) ||
@@ -651,6 +651,7 @@ namespace Selnevel.Common.Tools
                 uint[] sampleNumber = new uint[num];
                 uint[] chunkNum = new uint[num];
                 uint[] description = new uint[num];
+                uint[] firstSample = new uint[num];
 
                 uint i = 0;
                 for (i = 0; i < num; ++i)
@@ -669,17 +670,22 @@ namespace Selnevel.Common.Tools
                     offset += dataBuffer4.Length;
                     Array.Reverse(dataBuffer4);
                     description[i] = BitConverter.ToUInt32(dataBuffer4, 0);
+
+                    // sampleNumber holds the entry's first chunk, chunkNum the samples per chunk
+                    firstSample[i] = (i == 0) ? 0 : firstSample[i - 1] + ((sampleNumber[i] - sampleNumber[i - 1]) * chunkNum[i - 1]);
                 }
 
                 for (i = num - 1; num > 0; --i)
                 {
-                    for (uint j = sampleNumber[i] - 1; j < track.SampleCount; ++j)
+                    for (uint j = firstSample[i]; j < track.SampleCount; ++j)
                     {
                         // update only first data
                         if ((track.Samples[j] != null) &&
                             (track.Samples[j].SampleDescriptionIndex < 0))
                         {
                             track.Samples[j].SampleDescriptionIndex = (int)description[i] - 1;
+                            // the sample's chunk number, which stco turns into the sample's offset
+                            track.Samples[j].ChunkOffset = sampleNumber[i] + ((j - firstSample[i]) / chunkNum[i]);
                         }
                     }
 
@@ -810,15 +816,27 @@ namespace Selnevel.Common.Tools
 
             if (dataBuffer.Length >= offset + (num * dataBuffer4.Length))
             {
-                for (uint i = 0; i < num; ++i)
+                uint chunk = 0;
+                for (uint i = 0; i < track.SampleCount; ++i)
                 {
-                    Array.Copy(dataBuffer, offset, dataBuffer4, 0, dataBuffer4.Length);
-                    offset += dataBuffer4.Length;
-
                     if (track.Samples[i] == null)
                     {
                         track.Samples[i] = new Sample();
                     }
+
+                    // stsc left the sample's chunk number here; a sample follows the previous one in its chunk
+                    if ((track.Samples[i].ChunkOffset == 0) || (num < track.Samples[i].ChunkOffset))
+                    {
+                        return false;
+                    }
+                    else if (track.Samples[i].ChunkOffset == chunk)
+                    {
+                        track.Samples[i].ChunkOffset = track.Samples[i - 1].ChunkOffset + track.Samples[i - 1].SampleSize;
+                        continue;
+                    }
+
+                    chunk = track.Samples[i].ChunkOffset;
+                    Array.Copy(dataBuffer, offset + ((chunk - 1) * dataBuffer4.Length), dataBuffer4, 0, dataBuffer4.Length);
                     Array.Reverse(dataBuffer4);
                     track.Samples[i].ChunkOffset = BitConverter.ToUInt32(dataBuffer4, 0);
                 }
