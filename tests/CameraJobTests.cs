@@ -34,8 +34,9 @@ namespace Selnevel.Tests
             Assert.Contains("net.name==cam1", reply);
             Assert.Equal(new[] { "1", "cam1" }, new[] { Cam["pt"], Cam["net.name"] });
 
-            Assert.True(admin.DoAdminSetSync(new AdminSetParameter { Settings = new[] { "net.name=cam2" } }, Settings()));
-            Assert.Equal("cam2", Cam["net.name"]);
+            // A text value with a space, '&', '=' or '#' arrives whole and leaves the rest intact.
+            Assert.True(admin.DoAdminSetSync(new AdminSetParameter { Tl = "a b&c=d#e", Settings = new[] { "net.name=cam2" } }, Settings()));
+            Assert.Equal(("a b&c=d#e", "cam2"), (Cam["tl"], Cam["net.name"]));
         }
 
         [Fact]
@@ -84,6 +85,7 @@ namespace Selnevel.Tests
             });
             Assert.Equal(6000, info.GetLastCameraInformation("c.1.zoom", typeof(int), out var op));
             Assert.Equal(Op.Unknown, op);
+            Assert.Equal(new[] { 6000 }, info.GetLastCameraInformation("c.1.zoom", typeof(int[]), out _));
             Assert.Equal(new object[] { -17000, 17000 },
                 info.GetLastCameraInformationArray(new[] { "c.1.pan.limit.min", "c.1.pan.limit.max" }, new[] { typeof(int), typeof(int) }, out _));
             Assert.True(info.GetLastTimestampDouble() > 0);
@@ -159,6 +161,11 @@ namespace Selnevel.Tests
             var again = image.GetVideoImage(param, Settings());
             Assert.True(IsJpeg(again));
             Assert.Contains("frame=" + (serial + 1) + " ", Text(again));
+
+            // A stream number left unset is not sent, so the session's stream 2 is shown.
+            string second = Open(new ControlSessionParameter { VideoStreamInfoParam = new VideoStreamInfoParameter { StreamNumber = 2 } });
+            var unset = new VideoImageParameter { SessionID = second, VideoStreamInfoParam = new VideoStreamInfoParameter() };
+            Assert.Contains(" w=2 ", Text(image.GetVideoImage(unset, Settings())));
         }
 
         [Fact]

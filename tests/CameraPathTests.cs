@@ -1,5 +1,7 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.NetWork.AdminSet;
@@ -11,7 +13,7 @@ using Method = Selnevel.Common.NetWork.RequestSettings.AuthenticMethodType;
 namespace Selnevel.Tests
 {
     // The paths every camera job rests on: sign-in, the camera's error status, one request at a
-    // time, cancelling, and the two mended slips of the client.
+    // time, cancelling, and the mended slips of the client.
     public class CameraPathTests : CameraTestBase
     {
         // Signs in through a synchronous call and gives the schemes the client reported learning.
@@ -111,6 +113,25 @@ namespace Selnevel.Tests
             Assert.All(frames, f => Assert.Equal(f.Length, f[0] << 24 | f[1] << 16 | f[2] << 8 | f[3]));
             frames.TryPeek(out var first);
             Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65 }, new[] { first[4], first[5], first[6], first[7], first[8] });
+        }
+
+        // A reply line of one character keeps its text.
+        [Fact]
+        public void ReadLineKeepsAOneCharacterLine()
+        {
+            File.WriteAllText(Path.Combine(Folder, "lines.txt"), "a\nbc\n");
+            Assert.Equal(new[] { "a", "bc" }, new LineReader(Conn()).Lines("lines.txt", 2));
+        }
+
+        private sealed class LineReader : HttpProtocol
+        {
+            public LineReader(ConnectionData connection) : base(connection) { }
+
+            public string[] Lines(string path, int count)
+            {
+                try { return Connect(path, new RequestSettings()) ? Enumerable.Range(0, count).Select(_ => ReadLine()).ToArray() : null; }
+                finally { Disconnect(); }
+            }
         }
 
         // The o.N key of a control.cgi reply fills the output device's number and state.

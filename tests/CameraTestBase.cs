@@ -70,13 +70,13 @@ namespace Selnevel.Tests
             return outcome.Value;
         }
 
-        protected string Open()
+        protected string Open(ControlSessionParameter param = null)
         {
             var session = new ControlSession(Conn());
             return Get<SessionInformation>(session, done =>
             {
                 session.OpenCompleted2 = done.Invoke;
-                return session.StartOpenCameraServer(new ControlSessionParameter(), Settings());
+                return session.StartOpenCameraServer(param ?? new ControlSessionParameter(), Settings());
             }).SessionID;
         }
 

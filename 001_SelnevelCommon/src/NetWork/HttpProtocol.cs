@@ -281,6 +281,7 @@ namespace Selnevel.Common.NetWork
 				responseStream = httpWebResponse.GetResponseStream();
 				responseStream.ReadTimeout = reqSettingsData.ReadTimeout;
 				responseStream.WriteTimeout = reqSettingsData.WriteTimeout;
+				dnsRetryCount = 0;
 			}
 			catch (Exception exception)
 			{
@@ -361,9 +362,8 @@ namespace Selnevel.Common.NetWork
 						dnsRetryCount++;
 						// With a limit of 3, a host that never resolves is tried four times: the
 						// count goes 0, 1, 2, 3 over three nested reconnects, then the fourth
-						// failure resets it to 0 and is thrown. The count belongs to the instance,
-						// so a value left by a retry that later succeeded carries into the next
-						// Connect call.
+						// failure resets it to 0 and is thrown. A successful connect also resets
+						// it, so the next Connect call gets its full retries.
 						Disconnect();
 						Connect(command, reqSettingsData);
 						return true;
@@ -548,10 +548,10 @@ namespace Selnevel.Common.NetWork
 			}
 
 			// 実データが存在する場合は
-			if (data.Count > 1)
+			if (data.Count > 1 || (data.Count == 1 && buffer[0] == '\n'))
 			{
-				// Text is returned only when more than one byte was gathered, so the lone appended
-				// '\n' of an empty read comes back as Empty.
+				// Text is returned when bytes were gathered, a one-byte line included; the lone
+				// appended '\n' of an empty read comes back as Empty.
 				return encodingObj.GetString((byte[])data.ToArray(typeof(byte)));
 			}
 

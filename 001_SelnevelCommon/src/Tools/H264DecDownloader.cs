@@ -164,13 +164,21 @@ namespace Selnevel.Common.Tools
                 // ファイルがなければダウンロードを試みる
                 FileDownloader downloader = new FileDownloader((ConnectionData)args[0]);
                 byte[] hash = downloader.DownloadFile("application/H264DecLib.dll");
-                if (hash == null)
+                if (((BackgroundWorker)sender).CancellationPending)
                 {
-                    // 接続エラーなど
+                    e.Cancel = true;
                     return;
                 }
 
-                FileSystemAccessRule rule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow);
+                if (hash == null)
+                {
+                    // 接続エラーなど
+                    e.Result = DownloadResult.ConnectionError;
+                    return;
+                }
+
+                // Other users may load the decoder but not replace it.
+                FileSystemAccessRule rule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.ReadAndExecute, AccessControlType.Allow);
                 FileSecurity security = new FileSecurity();
                 security.AddAccessRule(rule);
 

@@ -3,8 +3,8 @@
  * a BackgroundWorker or on the caller's thread. The background path packs the parameter and
  * settings into an object array, runs Connect and reads the whole reply on the worker. The
  * completion handler then reports success, failure or cancellation through AdminSetCompleted,
- * Except or Cancelled. The synchronous path makes the same request and returns only whether it
- * threw. Both paths end with Disconnect.
+ * Except or Cancelled. The synchronous path makes the same request and returns false when it
+ * threw or sent nothing. Both paths end with Disconnect.
  */
 namespace Selnevel.Common.NetWork.AdminSet
 {
@@ -97,8 +97,8 @@ namespace Selnevel.Common.NetWork.AdminSet
 
 			BackgroundWorker voidBackgroundWorker = (BackgroundWorker)sender;
 
-			// Default RequestSettings are used when none were given; Connect either throws or
-			// returns true here.
+			// Default RequestSettings are used when none were given; a Connect that returns false
+			// sent nothing and is reported as an error.
 			try
 			{
 				// カメラへの接続・要求実行
@@ -108,6 +108,10 @@ namespace Selnevel.Common.NetWork.AdminSet
 					// Result pairs the parameter with that text.
 					string outputString = this.ReadAllString();
 					args.Result = new object[] { adminSetParam, outputString };
+				}
+				else
+				{
+					throw new System.Net.WebException("admin/-set- connect error");
 				}
 			}
 			catch
@@ -163,8 +167,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 				// 通信成功
 				if (this.AdminSetCompleted != null)
 				{
-					// A result that is not the two-element array, e.g. when the worker stored
-					// none, is reported as (null, null).
+					// A result that is not the two-element array is reported as (null, null).
 					if(args.Result != null && args.Result is object[] && ((object[])args.Result).Length == 2)
 					{
 						object[] param = (object[])args.Result;
@@ -213,6 +216,10 @@ namespace Selnevel.Common.NetWork.AdminSet
 					// decides the result.
 					this.ReadAllString();
 				}
+				else
+				{
+					return false;
+				}
 			}
 			catch
 			{
@@ -242,8 +249,8 @@ namespace Selnevel.Common.NetWork.AdminSet
 			bool isFirstParam = true;
 
 			// Each field is added only when set: Pt and Em from 0 up, Pa when non-zero, strings
-			// when non-empty, with '&' before every item but the first. E.g. Pt=0, Pa=0, El="x",
-			// Settings={"a=1"} gives "admin/-set-?pt=0&el=x&a=1".
+			// when non-empty and URL-encoded, with '&' before every item but the first. E.g. Pt=0,
+			// Pa=0, El="x y", Settings={"a=1"} gives "admin/-set-?pt=0&el=x%20y&a=1".
 			if ( adminSetParam != null )
 			{
 				// 取得パラメータpt
@@ -272,7 +279,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 						commandString += "&";
 					}
 					isFirstParam = false;
-					commandString += "el=" + adminSetParam.El;
+					commandString += "el=" + System.Uri.EscapeDataString(adminSetParam.El);
 				}
 
 				// 取得パラメータtl
@@ -283,7 +290,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 						commandString += "&";
 					}
 					isFirstParam = false;
-					commandString += "tl=" + adminSetParam.Tl;
+					commandString += "tl=" + System.Uri.EscapeDataString(adminSetParam.Tl);
 				}
 
 				// 取得パラメータid
@@ -294,7 +301,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 						commandString += "&";
 					}
 					isFirstParam = false;
-					commandString += "id=" + adminSetParam.Id;
+					commandString += "id=" + System.Uri.EscapeDataString(adminSetParam.Id);
 				}
 
 				// 取得パラメータem
@@ -316,14 +323,15 @@ namespace Selnevel.Common.NetWork.AdminSet
 						commandString += "&";
 					}
 					isFirstParam = false;
-					commandString += "lg=" + adminSetParam.Lg;
+					commandString += "lg=" + System.Uri.EscapeDataString(adminSetParam.Lg);
 				}
 
 				// 対象パラメータ群
 				if (adminSetParam.Settings.Length > 0)
 				{
 					// Settings entries are appended as given, so each must already be a complete
-					// name=value item; with nothing set the command ends at '?'.
+					// name=value item with its value URL-encoded by the caller; with nothing set the
+					// command ends at '?'.
 					foreach (string set in adminSetParam.Settings)
 					{
 						if (!isFirstParam)

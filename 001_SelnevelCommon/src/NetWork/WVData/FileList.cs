@@ -124,6 +124,10 @@ namespace Selnevel.Common.NetWork.WVData
                         args.Result = (FileProperty[])fileDatas.ToArray(typeof(FileProperty));
                     }
                 }
+                else
+                {
+                    throw new System.Net.WebException("FileList connect error");
+                }
             }
             catch
             {

@@ -227,6 +227,10 @@ namespace Selnevel.Common.NetWork.WVHttp
 						}
 					}
 				}
+				else
+				{
+					throw new System.Net.WebException("info.cgi connect error");
+				}
 			}
 			catch
 			{
@@ -256,8 +260,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 		/// <param name="args">引数</param>
 		private void CameraInformationWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
 		{
-			// Exactly one notification is raised, checked in this order. A failed Connect also
-			// ends on the success path, with lastContents unchanged. In stream mode success comes
+			// Exactly one notification is raised, checked in this order. In stream mode success comes
 			// only after the closing boundary, so CameraInformationCompleted fires once more after
 			// the per-part calls.
 			if (args.Cancelled)
@@ -353,8 +356,11 @@ namespace Selnevel.Common.NetWork.WVHttp
 		{
 			double result = -1;
 			// Parses the timestamp text stored by the last reply, using the current culture's
-			// number format.
-			double.TryParse(this.lastContents.Timestamp, out result);
+			// number format; no reply yet or text that does not parse gives -1.
+			if (!double.TryParse(this.lastContents.Timestamp, out result))
+			{
+				result = -1;
+			}
 			return result;
 		}
 
@@ -523,9 +529,8 @@ namespace Selnevel.Common.NetWork.WVHttp
 				else if (type.Equals(typeof(int[])))
 				{
 					string[] strs = str.Split(new string[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
-					// "1,2,3" becomes {1,2,3}, but a list with a single element ends as null, not
-					// as a one-element array.
-					if (strs.Length > 1)
+					// "1,2,3" becomes {1,2,3} and "5" becomes {5}; an empty list ends as null.
+					if (strs.Length > 0)
 					{
 						int[] retints = new int[strs.Length];
 						for (int i = 0; i < strs.Length; i++)

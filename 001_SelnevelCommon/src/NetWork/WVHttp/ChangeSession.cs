@@ -61,8 +61,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 
             try
             {
-                // If Connect returns false, nothing is read and Result stays null, so
-                // ChangeSessionCompleted receives null.
+                // If Connect returns false, nothing was sent, and Except receives an error.
                 if (Connect(GetOpenCommandString(sessionParam),
                             requestSetting == null ? new RequestSettings() : requestSetting))
                 {
@@ -176,6 +175,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                     // SessionInformation, possibly empty. After a cancel this value is not read,
                     // because the completion handler checks Cancelled first.
                     args.Result = (SessionInformation)sessionInfo;
+                }
+                else
+                {
+                    throw new System.Net.WebException("session.cgi connect error");
                 }
             }
             catch

@@ -111,8 +111,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
             BackgroundWorker myWorker = (BackgroundWorker)sender;            
             try {
                 // GetCommandString builds the query from the parameter. When Connect returns
-                // false, nothing is read and args.Result stays null, so the completion handler
-                // raises no event at all.
+                // false, nothing was sent, and the error reaches the completion handler.
                 if (Connect(GetCommandString(controlCameraParam),
                    (requestSetting == null)
                        ? new RequestSettings()
@@ -528,6 +527,8 @@ namespace Selnevel.Common.NetWork.WVHttp {
                         } else if (retOperateDNCCParam != null) {
                             args.Result = retOperateDNCCParam;
                         }
+                } else {
+                    throw new System.Net.WebException("control.cgi connect error");
                 }
             } catch {
                 // A failure while a cancel is pending is reported as a cancellation. Any other
@@ -560,7 +561,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
                     this.Except(args.Error);
                 }
             } else {
-                // A null result, from a failed Connect or a reply with no usable lines, raises
+                // A null result, from a reply with no usable lines, raises
                 // nothing. The day/night test is nested inside this one and tried first. A
                 // day/night result therefore reaches OperateDayNightCameraControlCompleted only
                 // when it is also a ControlCameraParameter, and it then never reaches
@@ -605,6 +606,8 @@ namespace Selnevel.Common.NetWork.WVHttp {
 				if (Connect(GetCommandString(controlCameraParam), 
 					(requestSetting == null) ? new RequestSettings() : requestSetting)) {
 					ReadAll();
+				} else {
+					return false;
 				}
 			} catch {
                 // Any exception from building the command, connecting or reading becomes false;
@@ -614,8 +617,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
 				Disconnect();
 			}
 
-            // True is returned whenever nothing threw, even when Connect itself returned false and
-            // nothing was read.
+            // True is returned when the command was sent and nothing threw.
             return true;
 		}
         #endregion

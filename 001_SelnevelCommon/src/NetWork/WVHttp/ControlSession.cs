@@ -176,6 +176,10 @@ namespace Selnevel.Common.NetWork.WVHttp
 
                     args.Result = sessionInfo;
                 }
+                else
+                {
+                    throw new System.Net.WebException("open.cgi connect error");
+                }
             }
             catch
             {
@@ -371,6 +375,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                 if (Connect(cmdStr, requestSetting == null ? new RequestSettings() : requestSetting))
                 {
                     ReadAll();
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch

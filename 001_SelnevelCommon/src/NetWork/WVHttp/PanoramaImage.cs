@@ -76,8 +76,8 @@ namespace Selnevel.Common.NetWork.WVHttp
 			RequestSettings requestSetting = arg[1] as RequestSettings;
 			// バックグラウンドワーカー取得
 			System.ComponentModel.BackgroundWorker bgWorker = (System.ComponentModel.BackgroundWorker)sender;
-			// If Connect returns false, Result stays null and PanoramaImageCompleted later
-			// receives null. Errors count as cancellation only when a cancel was requested;
+			// If Connect returns false, nothing was sent, and that is an error. Errors count
+			// as cancellation only when a cancel was requested;
 			// otherwise they are rethrown into args.Error. The connection is closed on every path.
 			try
 			{
@@ -89,6 +89,10 @@ namespace Selnevel.Common.NetWork.WVHttp
 				{
 					// 画像取得
 					args.Result = this.ReadAll();
+				}
+				else
+				{
+					throw new System.Net.WebException("panorama.cgi connect error");
 				}
 			}
 			catch

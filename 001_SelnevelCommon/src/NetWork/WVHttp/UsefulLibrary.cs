@@ -324,6 +324,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                     }
                     args.Result = controlDiagnoseParameter;
                 }
+                else
+                {
+                    throw new System.Net.WebException("diagnose.cgi connect error");
+                }
             }
             catch 
             {
@@ -531,6 +535,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                     ReadAll();
                     args.Result = readBuff;
                 }
+                else
+                {
+                    throw new System.Net.WebException("claim.cgi connect error");
+                }
             }
             catch
             {
@@ -619,6 +627,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                 {
                     Disconnect();
                 }
+            }
+            else
+            {
+                throw new System.Net.WebException("yield.cgi connect error");
             }
         }
 

@@ -3,8 +3,9 @@
  * StartVideoImage or synchronously through GetVideoImage. In the background path the worker reads
  * the bytes, copies them into an unmanaged CoTaskMem block and returns that pointer with the frame
  * number in a Response. The completed handler then either copies the block back into a byte array
- * and frees it, or hands the pointer itself to VideoImageCompletedPassedByPointer. Both paths
- * build the same query with GetCommandString and always disconnect afterwards.
+ * and frees it, or hands the pointer itself to VideoImageCompletedPassedByPointer, or, with
+ * neither delegate set, frees it. Both paths build the same query with GetCommandString and
+ * always disconnect afterwards.
  */
 using System.Runtime.InteropServices;
 using Selnevel.Common.Tools;
@@ -154,6 +155,10 @@ namespace Selnevel.Common.NetWork.WVHttp
 					// 受信データをresult.Dataへ格納
 					args.Result = response;
 				}
+				else
+				{
+					throw new System.Net.WebException("image.cgi connect error");
+				}
 			}
 			catch
 			{
@@ -185,8 +190,9 @@ namespace Selnevel.Common.NetWork.WVHttp
 		{
 			System.ComponentModel.BackgroundWorker bgWorker = (System.ComponentModel.BackgroundWorker)sender;
 			bgWorker.RunWorkerCompleted -= new System.ComponentModel.RunWorkerCompletedEventHandler(this.VideoImageWorkerCompleted);
-			// Exactly one branch runs: cancellation, error, the byte-array delegate or the pointer
-			// delegate. The last two exclude each other, and the byte-array one takes precedence.
+			// Exactly one branch runs: cancellation, error, the byte-array delegate, the pointer
+			// delegate or, with neither delegate set, freeing the frame's block. The two delegates
+			// exclude each other, and the byte-array one takes precedence.
 			if (args.Cancelled)
 			{
 				// キャンセル通知
@@ -228,8 +234,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 				}
 				else
 				{
-					// A null Result, as when Connect returned false, is reported as frame -1 with
-					// no image.
+					// A null Result is reported as frame -1 with no image.
 					this.VideoImageCompleted(-1, null);
 				}
 			}
@@ -249,6 +254,11 @@ namespace Selnevel.Common.NetWork.WVHttp
 					// With no response the subscriber gets a zero pointer and size -1.
 					this.VideoImageCompletedPassedByPointer(-1, System.IntPtr.Zero, -1);
 				}
+			}
+			else if (args.Result is Response)
+			{
+				// No subscriber takes the frame, so its unmanaged block is freed here.
+				Marshal.FreeCoTaskMem(((Response)args.Result).JpegImageData);
 			}
 			// Runs on every path, after the notifications.
 			bgWorker.Dispose();

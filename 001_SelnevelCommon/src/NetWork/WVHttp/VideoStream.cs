@@ -187,6 +187,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                         throw new System.Net.WebException("video.cgi read error", System.Net.WebExceptionStatus.ReceiveFailure);
                     }
                 }
+                else
+                {
+                    throw new System.Net.WebException("video.cgi connect error");
+                }
             }
             catch
             {

@@ -89,10 +89,10 @@ namespace Selnevel.Common.NetWork.WVHttp
 		public VideoStreamInfoParameter()
 		{
 			// 必須パラメータは-1で初期化
-			this.StreamNumber = 1;
+			this.StreamNumber = -1;
 			this.ImageType = string.Empty;
 			this.ImageQuality = 0;
-			// With StreamNumber 1 and FrameRate -1, VideoImage's request gets "w=1" but no
+			// With StreamNumber -1 and FrameRate -1, VideoImage's request gets neither "w" nor a
 			// frame-rate entry.
 			this.FrameRate = -1;
 			this.CropMode = OnOff.none;
