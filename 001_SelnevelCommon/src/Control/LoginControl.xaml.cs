@@ -438,19 +438,13 @@ namespace Selnevel.Common.Control
             // Host and port are focused only in proxy mode, because they are hidden otherwise.
             if (this.IsProxyAuthVersion && string.IsNullOrEmpty(this.Control_TextBox_HostName.Text))
             {
-                if (this.IsProxyAuthVersion)
-                {
-                    this.Control_TextBox_HostName.Focus();
-                    this.Control_TextBox_HostName.SelectAll();
-                }
+                this.Control_TextBox_HostName.Focus();
+                this.Control_TextBox_HostName.SelectAll();
             }
             else if (this.IsProxyAuthVersion && string.IsNullOrEmpty(this.Control_CommonControl_PortNumber.Text))
             {
-                if (this.IsProxyAuthVersion)
-                {
-                    this.Control_CommonControl_PortNumber.Focus();
-                    this.Control_CommonControl_PortNumber.SelectAll();
-                }
+                this.Control_CommonControl_PortNumber.Focus();
+                this.Control_CommonControl_PortNumber.SelectAll();
             }
             else
             {
