@@ -174,7 +174,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                     // Set even when no line matched, so a successful connection always yields a
                     // SessionInformation, possibly empty. After a cancel this value is not read,
                     // because the completion handler checks Cancelled first.
-                    args.Result = (SessionInformation)sessionInfo;
+                    args.Result = sessionInfo;
                 }
                 else
                 {

@@ -61,7 +61,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
 		public bool StartControlCamera(ControlCameraParameter controlCameraParam) {
 			// Passing null for the request settings makes the worker fall back to a default
 			// RequestSettings instance.
-			return StartControlCamera(controlCameraParam, (RequestSettings)null);
+			return StartControlCamera(controlCameraParam, null);
 		}
 
 		/// <summary>
@@ -587,7 +587,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
 		public bool DoControlCameraSync(ControlCameraParameter controlCameraParam) {
 			// Delegates to the two-argument form with no request settings, so default
 			// RequestSettings are used.
-			return DoControlCameraSync(controlCameraParam, (RequestSettings)null);
+			return DoControlCameraSync(controlCameraParam, null);
 		}
 
 		/// <summary>
