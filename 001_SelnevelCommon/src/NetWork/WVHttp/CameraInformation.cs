@@ -553,8 +553,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 						double width = DoubleForVBAdminTools.Parse(strs[2]);
 						double height = DoubleForVBAdminTools.Parse(strs[3]);
 
-						Rect rret = new Rect(left, top, width, height);
-						return rret;
+						return new Rect(left, top, width, height);
 					}
 				}
 				else
@@ -567,8 +566,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 					// below.
 					if (mi != null)
 					{
-						object[] objs = { str };
-						return mi.Invoke(null, objs);
+						return mi.Invoke(null, new object[] { str });
 					}
 					else
 					{

@@ -439,17 +439,13 @@ namespace Selnevel.Common.NetWork.WVHttp {
                                 // The tilt and zoom speed keys, apart from the tilt direction
                                 // ratio, use int.Parse, so a non-numeric value throws and the
                                 // request ends with an error.
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeed = n;
+                                retControlCameraParam.TiltSpeed = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.pos")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeedPosition = n;
+                                retControlCameraParam.TiltSpeedPosition = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.ratio.pos")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeedPositionProportionalToAngle = n;
+                                retControlCameraParam.TiltSpeedPositionProportionalToAngle = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.dir")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeedDirection = n;
+                                retControlCameraParam.TiltSpeedDirection = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.ratio.dir")) {
                                 int n = 0;
                                 int.TryParse(strArray[1], out n);
@@ -462,14 +458,11 @@ namespace Selnevel.Common.NetWork.WVHttp {
                                     retControlCameraParam.ResultZoomString = strArray[1];
                                 }
                             } else if (strArray[0].EndsWith(".zoom.speed")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.ZoomSpeed = n;
+                                retControlCameraParam.ZoomSpeed = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".zoom.speed.pos")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.ZoomSpeedPosition = n;
+                                retControlCameraParam.ZoomSpeedPosition = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".zoom.speed.dir")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.ZoomSpeedDirection = n;
+                                retControlCameraParam.ZoomSpeedDirection = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".dn")) {
                                 try {
                                     retControlCameraParam.DayNight = (ControlCameraParameter.OnOff)Enum.Parse(typeof(ControlCameraParameter.OnOff), strArray[1], true);

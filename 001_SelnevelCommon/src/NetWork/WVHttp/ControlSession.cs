@@ -75,9 +75,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 
             try
             {
-                string cmdStr = GetOpenCommandString(openParam);
-
-                if (Connect(cmdStr, requestSetting == null ? new RequestSettings() : requestSetting))
+                if (Connect(GetOpenCommandString(openParam), requestSetting == null ? new RequestSettings() : requestSetting))
                 {
                     string strLine = string.Empty;
                     SessionInformation sessionInfo = new SessionInformation();
@@ -370,9 +368,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             }
             try
             {
-                string cmdStr = "-wvhttp-01-/close.cgi?s=" + sessionID;
-
-                if (Connect(cmdStr, requestSetting == null ? new RequestSettings() : requestSetting))
+                if (Connect("-wvhttp-01-/close.cgi?s=" + sessionID, requestSetting == null ? new RequestSettings() : requestSetting))
                 {
                     ReadAll();
                 }

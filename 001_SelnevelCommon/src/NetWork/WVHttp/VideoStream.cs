@@ -73,9 +73,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 
             try
             {
-                string cmdStr = GetCommandString(videoParam);
-							
-                if (Connect(cmdStr, requestSetting == null ? new RequestSettings() : requestSetting))
+                if (Connect(GetCommandString(videoParam), requestSetting == null ? new RequestSettings() : requestSetting))
                 {
                     Boolean isExecCompletedNormally = true;
                     string recvLine;	// Received data
