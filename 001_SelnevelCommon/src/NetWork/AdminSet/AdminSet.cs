@@ -95,7 +95,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 			AdminSetParameter adminSetParam = param[0] as AdminSetParameter;
 			RequestSettings requestSettings = param[1] as RequestSettings;
 
-			BackgroundWorker voidBackgroundWorker = (BackgroundWorker)sender;
+			BackgroundWorker worker = (BackgroundWorker)sender;
 
 			// Default RequestSettings are used when none were given; a Connect that returns false
 			// sent nothing and is reported as an error.
@@ -119,7 +119,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 				// A failure while cancellation is pending is taken as the abort from Cancel and
 				// swallowed. Any other failure escapes and reaches the completion handler as
 				// args.Error.
-				if (!voidBackgroundWorker.CancellationPending)
+				if (!worker.CancellationPending)
 				{
 					throw;
 				}
@@ -130,7 +130,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 
 				// The cancellation is flagged after Disconnect, so the handler reports
 				// cancellation even if the request had already finished.
-				if (voidBackgroundWorker.CancellationPending)
+				if (worker.CancellationPending)
 				{
 					args.Cancel = true;
 				}

@@ -127,7 +127,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
                     // used only when it gives exactly two parts. Example: "c.1.zoom==3000" gives
                     // "c.1.zoom" and "3000". "c.1.zoom==" gives one part and "a==b==c" gives
                     // three, and both of those lines are skipped.
-                    string[] sstr = new string[] { "==", ":=" };
+                    string[] separators = new string[] { "==", ":=" };
                     // The loop ends at the first line that ReadLine returns as empty; nothing
                     // after that line is read.
                     while (string.Empty != (strLine = ReadLine())) {
@@ -140,7 +140,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
                             break;
                         }
 
-                        string[] strArray = strLine.Split(sstr, StringSplitOptions.RemoveEmptyEntries);
+                        string[] strArray = strLine.Split(separators, StringSplitOptions.RemoveEmptyEntries);
                         if (strArray.Length != 2) {
                             continue;
                         } else if (strArray[0].StartsWith("daynight.")) {// 昼夜切替カメラ制御CGIからの場合

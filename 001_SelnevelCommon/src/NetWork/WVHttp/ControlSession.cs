@@ -229,7 +229,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         protected string GetOpenCommandString(ControlSessionParameter openParam)
         {
             string commandString = "-wvhttp-01-/open.cgi?";
-            bool isNeedConnect = true;
+            bool isFirstParam = true;
             {
                 if (openParam != null)
                 {
@@ -237,18 +237,18 @@ namespace Selnevel.Common.NetWork.WVHttp
                     if (openParam.Priority > 0)
                     {
                         commandString += "priority=" + openParam.Priority.ToString();
-                        isNeedConnect = false;
+                        isFirstParam = false;
                     }
                     #endregion
 
                     #region v
                     if (openParam.VidType != null)
                     {
-                        if (isNeedConnect == false)
+                        if (isFirstParam == false)
                         {
                             commandString += "&";
                         }
-                        isNeedConnect = false;
+                        isFirstParam = false;
 
                         commandString += "v=" + openParam.VidType.Type.ToString();
                         if (openParam.VidType.Width > 0 || openParam.VidType.Height > 0 || openParam.VidType.Q > 0 || openParam.VidType.FrameRate > 0)
@@ -285,11 +285,11 @@ namespace Selnevel.Common.NetWork.WVHttp
                     {
                         if (openParam.VideoStreamInfoParam != null && openParam.VideoStreamInfoParam.StreamNumber > -1)
                         {
-                            if (isNeedConnect == false)
+                            if (isFirstParam == false)
                             {
                                 commandString += "&";
                             }
-                            isNeedConnect = false;
+                            isFirstParam = false;
 
                             commandString += "w=" + openParam.VideoStreamInfoParam.StreamNumber.ToString();
                             if (openParam.VideoStreamInfoParam.FrameRate > 0)
@@ -329,11 +329,11 @@ namespace Selnevel.Common.NetWork.WVHttp
 
                         if (string.IsNullOrEmpty(typeString) == false)
                         {
-                            if (isNeedConnect == false)
+                            if (isFirstParam == false)
                             {
                                 commandString += "&";
                             }
-                            isNeedConnect = false;
+                            isFirstParam = false;
                             commandString += typeString;
                         }
                     }

@@ -249,7 +249,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         private string GetCommandString(VideoStreamParameter videoParam)
         {
             string commandString = "-wvhttp-01-/video.cgi?";
-            bool isNeedConnect = true;
+            bool isFirstParam = true;
             {
                 if (videoParam != null)
                 {
@@ -258,7 +258,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                         if (string.IsNullOrEmpty(videoParam.SessionID) == false)
                         {
                             commandString += "s=" + videoParam.SessionID;
-                            isNeedConnect = false;
+                            isFirstParam = false;
                         }
                     }
                     #endregion
@@ -269,12 +269,12 @@ namespace Selnevel.Common.NetWork.WVHttp
                         {
                             if (videoParam.VidType.Width > 0 || videoParam.VidType.Height > 0 || videoParam.VidType.Q > 0 || videoParam.VidType.FrameRate > 0)
                             {
-                                if (isNeedConnect == false)
+                                if (isFirstParam == false)
                                 {
                                     commandString += "&";
                                 }
 
-                                isNeedConnect = false;
+                                isFirstParam = false;
 
                                 commandString += "v=" + videoParam.VidType.Type.ToString();
                                 if (videoParam.VidType.Width > 0 || videoParam.VidType.Height > 0 || videoParam.VidType.Q > 0 || videoParam.VidType.FrameRate > 0)
@@ -313,11 +313,11 @@ namespace Selnevel.Common.NetWork.WVHttp
                     {
                         if (videoParam.VideoStreamInfoParam != null && videoParam.VideoStreamInfoParam.StreamNumber > -1)
                         {
-                            if (isNeedConnect == false)
+                            if (isFirstParam == false)
                             {
                                 commandString += "&";
                             }
-                            isNeedConnect = false;
+                            isFirstParam = false;
 
                             commandString += "w=" + videoParam.VideoStreamInfoParam.StreamNumber.ToString();
                             if (videoParam.VideoStreamInfoParam.FrameRate > 0)
@@ -332,14 +332,14 @@ namespace Selnevel.Common.NetWork.WVHttp
                     {
                         if (videoParam.Duration > 0)
                         {
-                            if (isNeedConnect == false)
+                            if (isFirstParam == false)
                             {
                                 commandString += "&";
                             }
 
                             commandString += "duration=" + videoParam.Duration.ToString();
 
-                            isNeedConnect = false;
+                            isFirstParam = false;
                         }
                     }
                     #endregion
@@ -355,13 +355,13 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <returns>Content-Length portion of contentLength parameter is returned. (-1)When getting the error.</returns>
         private int GetImageSizeByContentLength(string contentLength)
         {
-            const string sourcectover = "Content-Length: ";    // Comparison object character string.
+            const string contentLengthPrefix = "Content-Length: ";    // Comparison object character string.
 
-            // To deal with thing shorter than sourcectover is inevitable by taking length, too.
-            if (contentLength.Length > sourcectover.Length && string.Compare(contentLength, 0, sourcectover, 0, sourcectover.Length) == 0)
+            // To deal with thing shorter than contentLengthPrefix is inevitable by taking length, too.
+            if (contentLength.Length > contentLengthPrefix.Length && string.Compare(contentLength, 0, contentLengthPrefix, 0, contentLengthPrefix.Length) == 0)
             {
                 int ret = 0;
-                int.TryParse(contentLength.Replace(sourcectover, ""), out ret);
+                int.TryParse(contentLength.Replace(contentLengthPrefix, ""), out ret);
                 return ret;
             }
 
