@@ -61,7 +61,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
 		public bool StartControlCamera(ControlCameraParameter controlCameraParam) {
 			// Passing null for the request settings makes the worker fall back to a default
 			// RequestSettings instance.
-			return StartControlCamera(controlCameraParam, (RequestSettings)null);
+			return StartControlCamera(controlCameraParam, null);
 		}
 
 		/// <summary>
@@ -127,7 +127,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
                     // used only when it gives exactly two parts. Example: "c.1.zoom==3000" gives
                     // "c.1.zoom" and "3000". "c.1.zoom==" gives one part and "a==b==c" gives
                     // three, and both of those lines are skipped.
-                    string[] sstr = new string[] { "==", ":=" };
+                    string[] separators = new string[] { "==", ":=" };
                     // The loop ends at the first line that ReadLine returns as empty; nothing
                     // after that line is read.
                     while (string.Empty != (strLine = ReadLine())) {
@@ -140,7 +140,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
                             break;
                         }
 
-                        string[] strArray = strLine.Split(sstr, StringSplitOptions.RemoveEmptyEntries);
+                        string[] strArray = strLine.Split(separators, StringSplitOptions.RemoveEmptyEntries);
                         if (strArray.Length != 2) {
                             continue;
                         } else if (strArray[0].StartsWith("daynight.")) {// 昼夜切替カメラ制御CGIからの場合
@@ -439,17 +439,13 @@ namespace Selnevel.Common.NetWork.WVHttp {
                                 // The tilt and zoom speed keys, apart from the tilt direction
                                 // ratio, use int.Parse, so a non-numeric value throws and the
                                 // request ends with an error.
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeed = n;
+                                retControlCameraParam.TiltSpeed = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.pos")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeedPosition = n;
+                                retControlCameraParam.TiltSpeedPosition = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.ratio.pos")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeedPositionProportionalToAngle = n;
+                                retControlCameraParam.TiltSpeedPositionProportionalToAngle = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.dir")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.TiltSpeedDirection = n;
+                                retControlCameraParam.TiltSpeedDirection = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".tilt.speed.ratio.dir")) {
                                 int n = 0;
                                 int.TryParse(strArray[1], out n);
@@ -462,14 +458,11 @@ namespace Selnevel.Common.NetWork.WVHttp {
                                     retControlCameraParam.ResultZoomString = strArray[1];
                                 }
                             } else if (strArray[0].EndsWith(".zoom.speed")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.ZoomSpeed = n;
+                                retControlCameraParam.ZoomSpeed = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".zoom.speed.pos")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.ZoomSpeedPosition = n;
+                                retControlCameraParam.ZoomSpeedPosition = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".zoom.speed.dir")) {
-                                int n = int.Parse(strArray[1]);
-                                retControlCameraParam.ZoomSpeedDirection = n;
+                                retControlCameraParam.ZoomSpeedDirection = int.Parse(strArray[1]);
                             } else if (strArray[0].EndsWith(".dn")) {
                                 try {
                                     retControlCameraParam.DayNight = (ControlCameraParameter.OnOff)Enum.Parse(typeof(ControlCameraParameter.OnOff), strArray[1], true);
@@ -587,7 +580,7 @@ namespace Selnevel.Common.NetWork.WVHttp {
 		public bool DoControlCameraSync(ControlCameraParameter controlCameraParam) {
 			// Delegates to the two-argument form with no request settings, so default
 			// RequestSettings are used.
-			return DoControlCameraSync(controlCameraParam, (RequestSettings)null);
+			return DoControlCameraSync(controlCameraParam, null);
 		}
 
 		/// <summary>

@@ -75,9 +75,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 
             try
             {
-                string cmdStr = GetOpenCommandString(openParam);
-
-                if (Connect(cmdStr, requestSetting == null ? new RequestSettings() : requestSetting))
+                if (Connect(GetOpenCommandString(openParam), requestSetting == null ? new RequestSettings() : requestSetting))
                 {
                     string strLine = string.Empty;
                     SessionInformation sessionInfo = new SessionInformation();
@@ -231,7 +229,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         protected string GetOpenCommandString(ControlSessionParameter openParam)
         {
             string commandString = "-wvhttp-01-/open.cgi?";
-            bool isNeedConnect = true;
+            bool isFirstParam = true;
             {
                 if (openParam != null)
                 {
@@ -239,18 +237,18 @@ namespace Selnevel.Common.NetWork.WVHttp
                     if (openParam.Priority > 0)
                     {
                         commandString += "priority=" + openParam.Priority.ToString();
-                        isNeedConnect = false;
+                        isFirstParam = false;
                     }
                     #endregion
 
                     #region v
                     if (openParam.VidType != null)
                     {
-                        if (isNeedConnect == false)
+                        if (isFirstParam == false)
                         {
                             commandString += "&";
                         }
-                        isNeedConnect = false;
+                        isFirstParam = false;
 
                         commandString += "v=" + openParam.VidType.Type.ToString();
                         if (openParam.VidType.Width > 0 || openParam.VidType.Height > 0 || openParam.VidType.Q > 0 || openParam.VidType.FrameRate > 0)
@@ -287,11 +285,11 @@ namespace Selnevel.Common.NetWork.WVHttp
                     {
                         if (openParam.VideoStreamInfoParam != null && openParam.VideoStreamInfoParam.StreamNumber > -1)
                         {
-                            if (isNeedConnect == false)
+                            if (isFirstParam == false)
                             {
                                 commandString += "&";
                             }
-                            isNeedConnect = false;
+                            isFirstParam = false;
 
                             commandString += "w=" + openParam.VideoStreamInfoParam.StreamNumber.ToString();
                             if (openParam.VideoStreamInfoParam.FrameRate > 0)
@@ -331,11 +329,11 @@ namespace Selnevel.Common.NetWork.WVHttp
 
                         if (string.IsNullOrEmpty(typeString) == false)
                         {
-                            if (isNeedConnect == false)
+                            if (isFirstParam == false)
                             {
                                 commandString += "&";
                             }
-                            isNeedConnect = false;
+                            isFirstParam = false;
                             commandString += typeString;
                         }
                     }
@@ -370,9 +368,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             }
             try
             {
-                string cmdStr = "-wvhttp-01-/close.cgi?s=" + sessionID;
-
-                if (Connect(cmdStr, requestSetting == null ? new RequestSettings() : requestSetting))
+                if (Connect("-wvhttp-01-/close.cgi?s=" + sessionID, requestSetting == null ? new RequestSettings() : requestSetting))
                 {
                     ReadAll();
                 }
