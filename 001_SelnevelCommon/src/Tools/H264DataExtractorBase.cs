@@ -648,8 +648,8 @@ namespace Selnevel.Common.Tools
 
             if (dataBuffer.Length >= offset + (num * dataBuffer4.Length * 3))
             {
-                uint[] sampleNumber = new uint[num];
-                uint[] chunkNum = new uint[num];
+                uint[] firstChunk = new uint[num];
+                uint[] samplesPerChunk = new uint[num];
                 uint[] description = new uint[num];
                 uint[] firstSample = new uint[num];
 
@@ -659,20 +659,19 @@ namespace Selnevel.Common.Tools
                     Array.Copy(dataBuffer, offset, dataBuffer4, 0, dataBuffer4.Length);
                     offset += dataBuffer4.Length;
                     Array.Reverse(dataBuffer4);
-                    sampleNumber[i] = BitConverter.ToUInt32(dataBuffer4, 0);
+                    firstChunk[i] = BitConverter.ToUInt32(dataBuffer4, 0);
 
                     Array.Copy(dataBuffer, offset, dataBuffer4, 0, dataBuffer4.Length);
                     offset += dataBuffer4.Length;
                     Array.Reverse(dataBuffer4);
-                    chunkNum[i] = BitConverter.ToUInt32(dataBuffer4, 0);
+                    samplesPerChunk[i] = BitConverter.ToUInt32(dataBuffer4, 0);
 
                     Array.Copy(dataBuffer, offset, dataBuffer4, 0, dataBuffer4.Length);
                     offset += dataBuffer4.Length;
                     Array.Reverse(dataBuffer4);
                     description[i] = BitConverter.ToUInt32(dataBuffer4, 0);
 
-                    // sampleNumber holds the entry's first chunk, chunkNum the samples per chunk
-                    firstSample[i] = (i == 0) ? 0 : firstSample[i - 1] + ((sampleNumber[i] - sampleNumber[i - 1]) * chunkNum[i - 1]);
+                    firstSample[i] = (i == 0) ? 0 : firstSample[i - 1] + ((firstChunk[i] - firstChunk[i - 1]) * samplesPerChunk[i - 1]);
                 }
 
                 for (i = num - 1; num > 0; --i)
@@ -685,7 +684,7 @@ namespace Selnevel.Common.Tools
                         {
                             track.Samples[j].SampleDescriptionIndex = (int)description[i] - 1;
                             // the sample's chunk number, which stco turns into the sample's offset
-                            track.Samples[j].ChunkOffset = sampleNumber[i] + ((j - firstSample[i]) / chunkNum[i]);
+                            track.Samples[j].ChunkOffset = firstChunk[i] + ((j - firstSample[i]) / samplesPerChunk[i]);
                         }
                     }
 
