@@ -333,7 +333,7 @@ namespace Selnevel.Common.Tools
             }
 
             Track track = this.h264Data.Tracks[0];
-            Sample[] chunk = track.Samples;
+            Sample[] samples = track.Samples;
 
             DateTime frameTime = this.VideoStartTime;
 
@@ -341,20 +341,20 @@ namespace Selnevel.Common.Tools
 
             for (int i = 0; i < track.SampleCount; i++)
             {
-                if (chunk[i] != null)
+                if (samples[i] != null)
                 {
-                    double frameDur = (double)chunk[i].Delta / (double)track.TimeScale * 1000.0;
+                    double frameDur = (double)samples[i].Delta / (double)track.TimeScale * 1000.0;
 
                     videoFrames[i] = new Frame()
                     {
-                        Data = new byte[chunk[i].SampleSize],
+                        Data = new byte[samples[i].SampleSize],
                         Time = frameTime,
                         Duration = frameDur,
-                        IsKeyFrame = chunk[i].IsKeyFrame,
-                        CodecInformation = (byte[])track.CodecInformations[chunk[i].SampleDescriptionIndex].Clone()
+                        IsKeyFrame = samples[i].IsKeyFrame,
+                        CodecInformation = (byte[])track.CodecInformations[samples[i].SampleDescriptionIndex].Clone()
                     };
 
-                    Array.Copy(this.h264Data.Data, (long)chunk[i].ChunkOffset, videoFrames[i].Data, 0, videoFrames[i].Data.LongLength);
+                    Array.Copy(this.h264Data.Data, (long)samples[i].ChunkOffset, videoFrames[i].Data, 0, videoFrames[i].Data.LongLength);
 
                     frameTime = frameTime.AddTicks((long)Math.Round(frameDur * TimeSpan.TicksPerMillisecond));
                 }
