@@ -61,7 +61,7 @@ namespace Selnevel.Common.Tools
         /// <returns>換算後の値。失敗した場合には変換前の値</returns>
         public static int ConvertAngle4_3To16_9(int angleAt4_3, CameraType cameraType)
         {
-            return (int)System.Math.Round(ConvertAngle4_3To16_9((double)angleAt4_3 / 100.0, cameraType) * 100.0);
+            return (int)System.Math.Round(ConvertAngle4_3To16_9(angleAt4_3 / 100.0, cameraType) * 100.0);
         }
         /// <summary>
         /// 4:3用で算出された引数を変換する。
@@ -81,7 +81,7 @@ namespace Selnevel.Common.Tools
         /// <returns>換算後の値。失敗した場合には変換前の値</returns>
         public static int ConvertAngle16_9To4_3(int angleAt16_9, CameraType cameraType)
         {
-            return (int)System.Math.Round(ConvertAngle16_9To4_3((double)angleAt16_9 / 100.0, cameraType) * 100.0);
+            return (int)System.Math.Round(ConvertAngle16_9To4_3(angleAt16_9 / 100.0, cameraType) * 100.0);
         }
         /// <summary>
         /// 16:9で算出された引数を変換する。

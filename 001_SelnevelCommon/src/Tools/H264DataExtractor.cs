@@ -204,7 +204,7 @@ namespace Selnevel.Common.Tools
                 if (this.h264Data != null)
                 {
                     Track track = this.h264Data.Tracks[0];
-                    return this.VideoStartTime.AddSeconds(((double)track.Duration) / ((double)track.TimeScale));
+                    return this.VideoStartTime.AddSeconds((double)track.Duration / track.TimeScale);
                 }
 
                 return DateTime.MinValue;
@@ -343,7 +343,7 @@ namespace Selnevel.Common.Tools
             {
                 if (samples[i] != null)
                 {
-                    double frameDur = (double)samples[i].Delta / (double)track.TimeScale * 1000.0;
+                    double frameDur = (double)samples[i].Delta / track.TimeScale * 1000.0;
 
                     videoFrames[i] = new Frame()
                     {
@@ -354,7 +354,7 @@ namespace Selnevel.Common.Tools
                         CodecInformation = (byte[])track.CodecInformations[samples[i].SampleDescriptionIndex].Clone()
                     };
 
-                    Array.Copy(this.h264Data.Data, (long)samples[i].ChunkOffset, videoFrames[i].Data, 0, videoFrames[i].Data.LongLength);
+                    Array.Copy(this.h264Data.Data, samples[i].ChunkOffset, videoFrames[i].Data, 0, videoFrames[i].Data.LongLength);
 
                     frameTime = frameTime.AddTicks((long)Math.Round(frameDur * TimeSpan.TicksPerMillisecond));
                 }

@@ -197,7 +197,7 @@ namespace Selnevel.Common.Tools
         {
             // The extra flag is the Win32 MB_TOPMOST style, so the unowned box stays above other
             // windows.
-            return this.ShowByWin32API(new IntPtr(0), messageBoxText, messageBoxButton, messageBoxIcon, (uint)0x00040000);
+            return this.ShowByWin32API(new IntPtr(0), messageBoxText, messageBoxButton, messageBoxIcon, 0x00040000);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace Selnevel.Common.Tools
             if (Application.Current != null && Application.Current.MainWindow != null)
             {
                 WindowInteropHelper windowHelper = new WindowInteropHelper(Application.Current.MainWindow);
-                return this.ShowByWin32API(windowHelper.Handle, messageBoxText, messageBoxButton, messageBoxIcon, (uint)0);
+                return this.ShowByWin32API(windowHelper.Handle, messageBoxText, messageBoxButton, messageBoxIcon, 0);
             }
             else
             {

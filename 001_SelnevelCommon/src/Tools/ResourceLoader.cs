@@ -221,7 +221,7 @@ namespace Selnevel.Common.Tools
                 // do not use BamlObjectWriter because it is internal
                 // use XamlObjectWriter intead
                 Type writerType = xamlAsm.GetType("System.Xaml.XamlObjectWriter");
-                object writer = (object)Activator.CreateInstance(writerType, new object[] { schemaContext });
+                object writer = Activator.CreateInstance(writerType, new object[] { schemaContext });
 
                 MethodInfo readMeth = baml2006Reader.GetMethod("Read");
                 MethodInfo writeMeth = writerType.GetMethod("WriteNode");
