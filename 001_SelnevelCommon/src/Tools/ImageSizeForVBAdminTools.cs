@@ -73,7 +73,7 @@ namespace Selnevel.Common.Tools
         /// <param name="videoSeries">映像の種類</param>
         public static Size GetRecvImageSize(Size displayImageSize, VideoSeriesType videoSeries)
         {
-            int idx = ( displayImageSize.Equals( DISPLAY_IMAGE_SIZE_LIST[(int)ImageSizeList.Large] ) ? 1 : 0 ); 
+            int idx = ( displayImageSize.Equals( DISPLAY_IMAGE_SIZE_LIST[(int)ImageSizeList.Large] ) ? (int)ImageSizeList.Large : (int)ImageSizeList.Small ); 
 
             switch (videoSeries)
             {
