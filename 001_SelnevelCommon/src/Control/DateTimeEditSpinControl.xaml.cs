@@ -459,7 +459,7 @@ namespace Selnevel.Common.Control
                     value = ZERO;
                 }
 
-                if (value < 0)
+                if (value < ZERO)
                 {
                     value = MAX_HOUR - ONE;
                 }
@@ -472,7 +472,7 @@ namespace Selnevel.Common.Control
                     value = ZERO;
                 }
 
-                if (value < 0)
+                if (value < ZERO)
                 {
                     value = MAX_MINSEC - ONE;
                 }
@@ -566,10 +566,10 @@ namespace Selnevel.Common.Control
                 // day, e.g. day 30 with month "02" (limit 29) → "01".
                 if (day < value)
                 {
-                    value = 1;
+                    value = ONE;
                 }
 
-                if (value < 1)
+                if (value < ONE)
                 {
                     value = day;
                 }
