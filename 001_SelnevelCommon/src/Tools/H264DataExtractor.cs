@@ -148,7 +148,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    return this.h264Data.Tracks[0].TimeScale;
+                    return this.h264Data.Tracks[(int)FileData.TrackType.Video].TimeScale;
                 }
 
                 return 0;
@@ -164,7 +164,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    return this.h264Data.Tracks[0].Duration;
+                    return this.h264Data.Tracks[(int)FileData.TrackType.Video].Duration;
                 }
 
                 return 0;
@@ -180,7 +180,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    DateTime time = this.h264Data.Tracks[0].CreationTime;
+                    DateTime time = this.h264Data.Tracks[(int)FileData.TrackType.Video].CreationTime;
                     if (this.h264Data.CreationMilliSecondSection != int.MinValue)
                     {
                         time = time.AddMilliseconds(this.h264Data.CreationMilliSecondSection);
@@ -203,7 +203,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    Track track = this.h264Data.Tracks[0];
+                    Track track = this.h264Data.Tracks[(int)FileData.TrackType.Video];
                     return this.VideoStartTime.AddSeconds((double)track.Duration / track.TimeScale);
                 }
 
@@ -220,7 +220,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    Track track = this.h264Data.Tracks[0];
+                    Track track = this.h264Data.Tracks[(int)FileData.TrackType.Video];
                     return track.KeyFrameCount;
                 }
 
@@ -237,7 +237,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    return this.h264Data.Tracks[0].SampleCount;
+                    return this.h264Data.Tracks[(int)FileData.TrackType.Video].SampleCount;
                 }
 
                 return 0;
@@ -256,12 +256,12 @@ namespace Selnevel.Common.Tools
             pps = null;
 
             // nullチェック
-            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[0] == null) || (this.h264Data.Tracks[0].CodecInformations.Count <= 0))
+            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[(int)FileData.TrackType.Video] == null) || (this.h264Data.Tracks[(int)FileData.TrackType.Video].CodecInformations.Count <= 0))
             {
                 return false;
             }
 
-            byte[] sample0 = this.h264Data.Tracks[0].CodecInformations[0];
+            byte[] sample0 = this.h264Data.Tracks[(int)FileData.TrackType.Video].CodecInformations[0];
             for (uint i = 0; i + 7 < sample0.LongLength; i++)
             {
                 byte[] check = new byte[4];
@@ -327,12 +327,12 @@ namespace Selnevel.Common.Tools
             videoFrames = null;
 
             // nullチェック
-            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[0] == null) || (this.h264Data.Tracks[0].Samples == null))
+            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[(int)FileData.TrackType.Video] == null) || (this.h264Data.Tracks[(int)FileData.TrackType.Video].Samples == null))
             {
                 return false;
             }
 
-            Track track = this.h264Data.Tracks[0];
+            Track track = this.h264Data.Tracks[(int)FileData.TrackType.Video];
             Sample[] samples = track.Samples;
 
             DateTime frameTime = this.VideoStartTime;
