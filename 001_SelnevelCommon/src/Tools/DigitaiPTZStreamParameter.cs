@@ -60,7 +60,7 @@ namespace Selnevel.Common.Tools
                 paramList[i] = string.Format(cameraInfoParameterList[i], DptzStreamNum);
             }
 
-            return (string[])paramList.Clone();
+            return paramList;
         }
     }
 }
