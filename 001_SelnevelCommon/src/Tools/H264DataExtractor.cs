@@ -148,7 +148,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    return this.h264Data.Tracks[0].TimeScale;
+                    return this.h264Data.Tracks[(int)FileData.TrackType.Video].TimeScale;
                 }
 
                 return 0;
@@ -164,7 +164,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    return this.h264Data.Tracks[0].Duration;
+                    return this.h264Data.Tracks[(int)FileData.TrackType.Video].Duration;
                 }
 
                 return 0;
@@ -180,7 +180,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    DateTime time = this.h264Data.Tracks[0].CreationTime;
+                    DateTime time = this.h264Data.Tracks[(int)FileData.TrackType.Video].CreationTime;
                     if (this.h264Data.CreationMilliSecondSection != int.MinValue)
                     {
                         time = time.AddMilliseconds(this.h264Data.CreationMilliSecondSection);
@@ -203,8 +203,8 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    Track track = this.h264Data.Tracks[0];
-                    return this.VideoStartTime.AddSeconds(((double)track.Duration) / ((double)track.TimeScale));
+                    Track track = this.h264Data.Tracks[(int)FileData.TrackType.Video];
+                    return this.VideoStartTime.AddSeconds((double)track.Duration / track.TimeScale);
                 }
 
                 return DateTime.MinValue;
@@ -220,7 +220,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    Track track = this.h264Data.Tracks[0];
+                    Track track = this.h264Data.Tracks[(int)FileData.TrackType.Video];
                     return track.KeyFrameCount;
                 }
 
@@ -237,7 +237,7 @@ namespace Selnevel.Common.Tools
             {
                 if (this.h264Data != null)
                 {
-                    return this.h264Data.Tracks[0].SampleCount;
+                    return this.h264Data.Tracks[(int)FileData.TrackType.Video].SampleCount;
                 }
 
                 return 0;
@@ -256,12 +256,12 @@ namespace Selnevel.Common.Tools
             pps = null;
 
             // nullチェック
-            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[0] == null) || (this.h264Data.Tracks[0].CodecInformations.Count <= 0))
+            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[(int)FileData.TrackType.Video] == null) || (this.h264Data.Tracks[(int)FileData.TrackType.Video].CodecInformations.Count <= 0))
             {
                 return false;
             }
 
-            byte[] sample0 = this.h264Data.Tracks[0].CodecInformations[0];
+            byte[] sample0 = this.h264Data.Tracks[(int)FileData.TrackType.Video].CodecInformations[0];
             for (uint i = 0; i + 7 < sample0.LongLength; i++)
             {
                 byte[] check = new byte[4];
@@ -327,13 +327,13 @@ namespace Selnevel.Common.Tools
             videoFrames = null;
 
             // nullチェック
-            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[0] == null) || (this.h264Data.Tracks[0].Samples == null))
+            if ((this.h264Data == null) || (this.h264Data.Data == null) || (this.h264Data.Tracks == null) || (this.h264Data.Tracks.Length <= 0) || (this.h264Data.Tracks[(int)FileData.TrackType.Video] == null) || (this.h264Data.Tracks[(int)FileData.TrackType.Video].Samples == null))
             {
                 return false;
             }
 
-            Track track = this.h264Data.Tracks[0];
-            Sample[] chunk = track.Samples;
+            Track track = this.h264Data.Tracks[(int)FileData.TrackType.Video];
+            Sample[] samples = track.Samples;
 
             DateTime frameTime = this.VideoStartTime;
 
@@ -341,20 +341,20 @@ namespace Selnevel.Common.Tools
 
             for (int i = 0; i < track.SampleCount; i++)
             {
-                if (chunk[i] != null)
+                if (samples[i] != null)
                 {
-                    double frameDur = (double)chunk[i].Delta / (double)track.TimeScale * 1000.0;
+                    double frameDur = (double)samples[i].Delta / track.TimeScale * 1000.0;
 
                     videoFrames[i] = new Frame()
                     {
-                        Data = new byte[chunk[i].SampleSize],
+                        Data = new byte[samples[i].SampleSize],
                         Time = frameTime,
                         Duration = frameDur,
-                        IsKeyFrame = chunk[i].IsKeyFrame,
-                        CodecInformation = (byte[])track.CodecInformations[chunk[i].SampleDescriptionIndex].Clone()
+                        IsKeyFrame = samples[i].IsKeyFrame,
+                        CodecInformation = (byte[])track.CodecInformations[samples[i].SampleDescriptionIndex].Clone()
                     };
 
-                    Array.Copy(this.h264Data.Data, (long)chunk[i].ChunkOffset, videoFrames[i].Data, 0, videoFrames[i].Data.LongLength);
+                    Array.Copy(this.h264Data.Data, samples[i].ChunkOffset, videoFrames[i].Data, 0, videoFrames[i].Data.LongLength);
 
                     frameTime = frameTime.AddTicks((long)Math.Round(frameDur * TimeSpan.TicksPerMillisecond));
                 }
