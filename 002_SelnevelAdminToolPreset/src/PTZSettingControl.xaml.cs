@@ -600,7 +600,7 @@ namespace Selnevel.AdminTool.Preset
                                 // than that of TiltMax; for example, TiltMin -3000 and TiltMax
                                 // 9000 give 30 < 90, so true. Both limits come from this reply
                                 // because Tilt is the last key.
-                                tiltValue = RoundPTValue.RoundTilt(tiltValue, (Math.Abs((double)this.movableAreaInfo.TiltMin / 100d) < Math.Abs((double)this.movableAreaInfo.TiltMax / 100d)));
+                                tiltValue = RoundPTValue.RoundTilt(tiltValue, (Math.Abs(this.movableAreaInfo.TiltMin / 100d) < Math.Abs(this.movableAreaInfo.TiltMax / 100d)));
                                 this.currentCameraParameter.Tilt = tiltValue.ToString();
                             }
                             else
@@ -952,9 +952,9 @@ namespace Selnevel.AdminTool.Preset
                 // Limits are stored in hundredths and shown divided by 100; for example, PanMin
                 // -17000 becomes -170 before ConvertString formats it. The zoom range starts at
                 // PresetZoomMin, not at ZoomMin or OpticalZoomMin.
-                this.Control_Label_PanRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString((double)this.movableAreaInfo.PanMin / 100d, true), DoubleForVBAdminTools.ConvertString((double)this.movableAreaInfo.PanMax / 100d, true));
-                this.Control_Label_TiltRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString((double)this.movableAreaInfo.TiltMin / 100d, true), DoubleForVBAdminTools.ConvertString((double)this.movableAreaInfo.TiltMax / 100d, true));
-                this.Control_Label_ZoomRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString((double)this.movableAreaInfo.PresetZoomMin / 100d, true), DoubleForVBAdminTools.ConvertString((double)this.movableAreaInfo.ZoomMax / 100d, true));
+                this.Control_Label_PanRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PanMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PanMax / 100d, true));
+                this.Control_Label_TiltRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.TiltMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.TiltMax / 100d, true));
+                this.Control_Label_ZoomRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PresetZoomMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.ZoomMax / 100d, true));
 
                 // The preview frame is repositioned from the current preset each time the ranges
                 // are refreshed, but only if a handler is attached.
@@ -1208,9 +1208,9 @@ namespace Selnevel.AdminTool.Preset
                 // int.MinValue shows as an empty box; other values are hundredths divided by 100,
                 // so 4500 becomes 45 before ConvertString formats it. A null info leaves the boxes
                 // untouched.
-                this.Control_Commoncontrol_PanNumericTextBox.Text = int.MinValue == info.Pan ? string.Empty : DoubleForVBAdminTools.ConvertString((double)info.Pan / 100d, true);
-                this.Control_Commoncontrol_TiltNumericTextBox.Text = int.MinValue == info.Tilt ? string.Empty : DoubleForVBAdminTools.ConvertString((double)info.Tilt / 100d, true);
-                this.Control_Commoncontrol_ZoomNumericTextBox.Text = int.MinValue == info.Zoom ? string.Empty : DoubleForVBAdminTools.ConvertString((double)info.Zoom / 100d, true);
+                this.Control_Commoncontrol_PanNumericTextBox.Text = int.MinValue == info.Pan ? string.Empty : DoubleForVBAdminTools.ConvertString(info.Pan / 100d, true);
+                this.Control_Commoncontrol_TiltNumericTextBox.Text = int.MinValue == info.Tilt ? string.Empty : DoubleForVBAdminTools.ConvertString(info.Tilt / 100d, true);
+                this.Control_Commoncontrol_ZoomNumericTextBox.Text = int.MinValue == info.Zoom ? string.Empty : DoubleForVBAdminTools.ConvertString(info.Zoom / 100d, true);
             }
         }
 

@@ -164,7 +164,7 @@ namespace Selnevel.AdminTool.Preset {
                 // A null entry leaves the limit already stored in movableAreaInfo unchanged, so a
                 // partial reply updates only the keys it carried.
                 if (actVals[i] != null) {
-                    switch ((int)i) {
+                    switch (i) {
                         case (int)CameraInfoParameter.PanLimitMin:
                             this.movableAreaInfo.PanMin = (int)actVals[i];
                             break;
