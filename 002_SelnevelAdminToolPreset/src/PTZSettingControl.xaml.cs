@@ -420,8 +420,7 @@ namespace Selnevel.AdminTool.Preset
                 if (value[i] != null)
                 {
                     // Works only because the enum values equal the array positions.
-                    CameraInfoParameter n = (CameraInfoParameter)i;
-                    switch (n)
+                    switch ((CameraInfoParameter)i)
                     {
                         case CameraInfoParameter.Exp:
                             // 露出値

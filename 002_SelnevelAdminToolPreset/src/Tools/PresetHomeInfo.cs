@@ -16,8 +16,7 @@ namespace Selnevel.AdminTool.Preset.Tools
         {
             PresetHomeInfo homeInfo = new PresetHomeInfo();
 
-            HomeInfo info = HomeInfo.Parse(strInfos);
-            homeInfo.Copy(info);
+            homeInfo.Copy(HomeInfo.Parse(strInfos));
             homeInfo.IsApply = true;
 
             return homeInfo;
