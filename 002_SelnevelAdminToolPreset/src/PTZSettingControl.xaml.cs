@@ -717,7 +717,7 @@ namespace Selnevel.AdminTool.Preset
             // Index 1 (On) stores 2, and anything else, -1 included, stores 0.
             // SetStatusByCurrentPresetInfo maps back with Brightness > 0, so a camera-derived
             // Brightness of 1 shows On, and changing the combo then stores 2.
-            this.CurrentPresetPTZInfo.Brightness = this.Control_ComboBox_BacklightRevision.SelectedIndex == 1 ? 2 : 0;
+            this.CurrentPresetPTZInfo.Brightness = this.Control_ComboBox_BacklightRevision.SelectedIndex == (int)BacklightRevisionComboboxItemOrder.On ? 2 : 0;
             this.SetSaveButtonAndPreviewButtonStatus();
         }
 
@@ -767,7 +767,7 @@ namespace Selnevel.AdminTool.Preset
                 // An Auto shade locks backlight to Off; if the index actually changes, setting it
                 // to 0 raises the backlight handler, which stores Brightness 0.
                 this.Control_ComboBox_BacklightRevision.IsEnabled = false;
-                this.Control_ComboBox_BacklightRevision.SelectedIndex = 0;
+                this.Control_ComboBox_BacklightRevision.SelectedIndex = (int)BacklightRevisionComboboxItemOrder.Off;
             }
             else
             {
@@ -1136,7 +1136,7 @@ namespace Selnevel.AdminTool.Preset
             // Setting SelectedIndex raises the combo handlers, which write the value back into
             // CurrentPresetPTZInfo; for example, Brightness 1 selects On and, if the index
             // changes, the handler rewrites Brightness as 2.
-            this.Control_ComboBox_BacklightRevision.SelectedIndex = this.CurrentPresetPTZInfo.Brightness > 0 ? 1 : 0;
+            this.Control_ComboBox_BacklightRevision.SelectedIndex = this.CurrentPresetPTZInfo.Brightness > 0 ? (int)BacklightRevisionComboboxItemOrder.On : (int)BacklightRevisionComboboxItemOrder.Off;
 
             this.Control_StackPanel_FocusGroup.IsEnabled = true;
             // Unknown focus values select Auto; on a camera without the Focus flag the combo has
