@@ -921,13 +921,13 @@ namespace Selnevel.AdminTool.Preset
             this.SetSaveButtonAndPreviewButtonStatus();
 
             // 光学ズーム範囲以下の数値を取得したとき
-            int wk = 0;
+            int cameraZoom = 0;
             // Shows a notice when clamping raised the zoom, that is, when the preset zoom is
             // exactly OpticalZoomMin and the camera's own zoom parses below it; for example,
             // camera zoom 300, preset zoom 500 and OpticalZoomMin 500.
             if (this.CurrentPresetPTZInfo.Zoom == this.movableAreaInfo.OpticalZoomMin
-             && int.TryParse(this.currentCameraParameter.Zoom, out wk)
-             && wk < this.CurrentPresetPTZInfo.Zoom)
+             && int.TryParse(this.currentCameraParameter.Zoom, out cameraZoom)
+             && cameraZoom < this.CurrentPresetPTZInfo.Zoom)
             {
                 PresetMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx
                     , PresetMessageBox.MessageCode.Information_SetToMaxOpticalTele);
@@ -947,13 +947,13 @@ namespace Selnevel.AdminTool.Preset
             // labels are rebuilt on every limit value.
             if (this.movableAreaInfo.IsFillPTZ)
             {
-                string wk = this.FindResource("Other_PTZRangeFormat") as string;
+                string rangeFormat = this.FindResource("Other_PTZRangeFormat") as string;
                 // Limits are stored in hundredths and shown divided by 100; for example, PanMin
                 // -17000 becomes -170 before ConvertString formats it. The zoom range starts at
                 // PresetZoomMin, not at ZoomMin or OpticalZoomMin.
-                this.Control_Label_PanRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PanMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PanMax / 100d, true));
-                this.Control_Label_TiltRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.TiltMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.TiltMax / 100d, true));
-                this.Control_Label_ZoomRange.Content = string.Format(wk, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PresetZoomMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.ZoomMax / 100d, true));
+                this.Control_Label_PanRange.Content = string.Format(rangeFormat, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PanMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PanMax / 100d, true));
+                this.Control_Label_TiltRange.Content = string.Format(rangeFormat, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.TiltMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.TiltMax / 100d, true));
+                this.Control_Label_ZoomRange.Content = string.Format(rangeFormat, DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.PresetZoomMin / 100d, true), DoubleForVBAdminTools.ConvertString(this.movableAreaInfo.ZoomMax / 100d, true));
 
                 // The preview frame is repositioned from the current preset each time the ranges
                 // are refreshed, but only if a handler is attached.
@@ -1223,7 +1223,7 @@ namespace Selnevel.AdminTool.Preset
             // Returns true in two cases: all three PTZ boxes empty with every other setting at its
             // default, or all three filled. A partial entry, or changed settings without any PTZ,
             // gives false. The text is not parsed here.
-            bool isEmptyStatus = false;
+            bool isEffective = false;
 
             // ＰＴＺが入力されていない場合は「PTZ」項目以外が「値（パン：0.00　チルト：0.00　ズーム：1x　他：0）」であることをチェックします。
             // ＰＴＺが入力されている場合は入力ＯＫです。
@@ -1242,15 +1242,15 @@ namespace Selnevel.AdminTool.Preset
                     && this.CurrentPresetPTZInfo.WhiteBalanceBGain == PTZInfo.DEFAULT_GAIN_LEVEL
                     && ((isSelectedPreset && !this.CurrentPresetPTZInfo.IsApply) || !isSelectedPreset))
                 {
-                    isEmptyStatus = true;
+                    isEffective = true;
                 }
             }
             else if (this.IsPTZTextBoxAllSetting)
             {
-                isEmptyStatus = true;
+                isEffective = true;
             }
 
-            return isEmptyStatus;
+            return isEffective;
         }
 
         /// <summary>
@@ -1663,87 +1663,87 @@ namespace Selnevel.AdminTool.Preset
                 // int.MinValue in a limit means that side is not checked.
                 if (int.MinValue != VisibleAreaInfo.Top)
                 {
-                    int wk = int.MinValue;
+                    int viewTop = int.MinValue;
                     // カメラ値を算出するカメラの判定
                     if (null != Application.Current && ((App)Application.Current).VideoSeries == ImageSizeForVBAdminTools.VideoSeriesType.H264)
                     {
                         // (zoom * 3 + 7) / 8 is zoom * 3 / 8 rounded up for non-negative zoom; for
                         // example, tilt 1000 and zoom 4000 give 1000 + 12007 / 8 = 1000 + 1500 =
                         // 2500. A null Application.Current takes the other branch.
-                        wk = tilt + (zoom * 3 + 7) / 8;
+                        viewTop = tilt + (zoom * 3 + 7) / 8;
                     }
                     else
                     {
                         // MPEG基準の為、画角の計算は「９／３２」（切り上げ）
-                        wk = tilt + (zoom * 9 + 31) / 32;
+                        viewTop = tilt + (zoom * 9 + 31) / 32;
                     }
                     // On the other branch, (zoom * 9 + 31) / 32 rounds zoom * 9 / 32 up, so zoom
-                    // 4000 gives 1125. Top must be at least wk, so a Top of 2000 fails against
-                    // 2500, and the message shows tilt, zoom and wk divided back by 100.
-                    if (this.VisibleAreaInfo.Top < wk)
+                    // 4000 gives 1125. Top must be at least viewTop, so a Top of 2000 fails against
+                    // 2500, and the message shows tilt, zoom and viewTop divided back by 100.
+                    if (this.VisibleAreaInfo.Top < viewTop)
                     {
                         if (statusMessage.Length != 0)
                         {
                             statusMessage += "\n";
                         }
-                        statusMessage += string.Format(Application.Current.FindResource("Other_TiltTopErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(tilt / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(wk / 100d, true));
+                        statusMessage += string.Format(Application.Current.FindResource("Other_TiltTopErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(tilt / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(viewTop / 100d, true));
                     }
                 }
 
                 if (int.MinValue != VisibleAreaInfo.Bottom)
                 {
-                    int wk = int.MinValue;
+                    int viewBottom = int.MinValue;
                     // カメラ値を算出するカメラの判定
                     if (null != Application.Current && ((App)Application.Current).VideoSeries == ImageSizeForVBAdminTools.VideoSeriesType.H264)
                     {
                         // The lower edge subtracts the same rounded-up amount; for example, tilt
                         // 1000 and zoom 4000 give 1000 - 1500 = -500 on the H264 branch.
-                        wk = tilt - (zoom * 3 + 7) / 8;
+                        viewBottom = tilt - (zoom * 3 + 7) / 8;
                     }
                     else
                     {
                         // MPEG基準の為、画角の計算は「９／３２」（切り上げ）
-                        wk = tilt - (zoom * 9 + 31) / 32;
+                        viewBottom = tilt - (zoom * 9 + 31) / 32;
                     }
-                    // Bottom must not exceed that edge, so a Bottom of 0 fails against wk -500.
-                    if (this.VisibleAreaInfo.Bottom > wk)
+                    // Bottom must not exceed that edge, so a Bottom of 0 fails against viewBottom -500.
+                    if (this.VisibleAreaInfo.Bottom > viewBottom)
                     {
                         if (statusMessage.Length != 0)
                         {
                             statusMessage += "\n";
                         }
-                        statusMessage += string.Format(Application.Current.FindResource("Other_TiltBottomErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(tilt / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(wk / 100d, true));
+                        statusMessage += string.Format(Application.Current.FindResource("Other_TiltBottomErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(tilt / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(viewBottom / 100d, true));
                     }
                 }
 
                 if (int.MinValue != VisibleAreaInfo.Left)
                 {
                     // 横方向の画角はズーム値の１／２（切り上げ）
-                    int wk = pan - (zoom + 1) / 2;
+                    int viewLeft = pan - (zoom + 1) / 2;
                     // (zoom + 1) / 2 is half of zoom rounded up; for example, pan 0 and zoom 4001
-                    // give wk -2001, which fails against a Left of -1500.
-                    if (this.VisibleAreaInfo.Left > wk)
+                    // give viewLeft -2001, which fails against a Left of -1500.
+                    if (this.VisibleAreaInfo.Left > viewLeft)
                     {
                         if (statusMessage.Length != 0)
                         {
                             statusMessage += "\n";
                         }
-                        statusMessage += string.Format(Application.Current.FindResource("Other_PanLeftErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(pan / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(wk / 100d, true));
+                        statusMessage += string.Format(Application.Current.FindResource("Other_PanLeftErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(pan / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(viewLeft / 100d, true));
                     }
                 }
 
                 if (int.MinValue != VisibleAreaInfo.Right)
                 {
                     // 横方向の画角はズーム値の１／２（切り上げ）
-                    int wk = pan + (zoom + 1) / 2;
+                    int viewRight = pan + (zoom + 1) / 2;
                     // The right edge adds the same amount to pan and must not pass Right.
-                    if (this.VisibleAreaInfo.Right < wk)
+                    if (this.VisibleAreaInfo.Right < viewRight)
                     {
                         if (statusMessage.Length != 0)
                         {
                             statusMessage += "\n";
                         }
-                        statusMessage += string.Format(Application.Current.FindResource("Other_PanRightErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(pan / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(wk / 100d, true));
+                        statusMessage += string.Format(Application.Current.FindResource("Other_PanRightErrorStatusMessage") as string, DoubleForVBAdminTools.ConvertString(pan / 100d, true), DoubleForVBAdminTools.ConvertString(zoom / 100d, true), DoubleForVBAdminTools.ConvertString(viewRight / 100d, true));
                     }
                 }
 
