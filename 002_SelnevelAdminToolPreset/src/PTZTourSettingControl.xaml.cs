@@ -117,33 +117,33 @@ namespace Selnevel.AdminTool.Preset {
 
             // Pan/tilt entries are added in the order Slow, Normal, Fast, which fixes the meaning
             // of PanTiltSpeed values 0, 1 and 2.
-            ComboBoxItem cbi1 = new ComboBoxItem();
-            cbi1.Name = "Control_ComboBoxItem_PTSpeedSlow";
-            cbi1.Content = (string)this.FindResource("Other_PTSpeedSlow");
-            this.Control_ComboBox_PanTiltSpeed.Items.Add(cbi1);
+            ComboBoxItem ptSpeedSlowItem = new ComboBoxItem();
+            ptSpeedSlowItem.Name = "Control_ComboBoxItem_PTSpeedSlow";
+            ptSpeedSlowItem.Content = (string)this.FindResource("Other_PTSpeedSlow");
+            this.Control_ComboBox_PanTiltSpeed.Items.Add(ptSpeedSlowItem);
 
-            ComboBoxItem cbi2 = new ComboBoxItem();
-            cbi2.Name = "Control_ComboBoxItem_PTSpeedNormal";
-            cbi2.Content = (string)this.FindResource("Other_PTSpeedNormal");
-            this.Control_ComboBox_PanTiltSpeed.Items.Add(cbi2);
+            ComboBoxItem ptSpeedNormalItem = new ComboBoxItem();
+            ptSpeedNormalItem.Name = "Control_ComboBoxItem_PTSpeedNormal";
+            ptSpeedNormalItem.Content = (string)this.FindResource("Other_PTSpeedNormal");
+            this.Control_ComboBox_PanTiltSpeed.Items.Add(ptSpeedNormalItem);
 
-            ComboBoxItem cbi3 = new ComboBoxItem();
-            cbi3.Name = "Control_ComboBoxItem_PTSpeedFast";
-            cbi3.Content = (string)this.FindResource("Other_PTSpeedFast");
-            this.Control_ComboBox_PanTiltSpeed.Items.Add(cbi3);
+            ComboBoxItem ptSpeedFastItem = new ComboBoxItem();
+            ptSpeedFastItem.Name = "Control_ComboBoxItem_PTSpeedFast";
+            ptSpeedFastItem.Content = (string)this.FindResource("Other_PTSpeedFast");
+            this.Control_ComboBox_PanTiltSpeed.Items.Add(ptSpeedFastItem);
             // Selected once the entries are there; an index set on the empty list is dropped.
             this.Control_ComboBox_PanTiltSpeed.SelectedIndex = 0;
 
             // Zoom has only two entries, Slow at 0 and Fast at 1, so 2 is not a valid zoom speed.
-            ComboBoxItem cbi4 = new ComboBoxItem();
-            cbi4.Name = "Control_ComboBoxItem_ZSpeedSlow";
-            cbi4.Content = (string)this.FindResource("Other_ZSpeedSlow");
-            this.Control_ComboBox_ZoomSpeed.Items.Add(cbi4);
+            ComboBoxItem zSpeedSlowItem = new ComboBoxItem();
+            zSpeedSlowItem.Name = "Control_ComboBoxItem_ZSpeedSlow";
+            zSpeedSlowItem.Content = (string)this.FindResource("Other_ZSpeedSlow");
+            this.Control_ComboBox_ZoomSpeed.Items.Add(zSpeedSlowItem);
 
-            ComboBoxItem cbi5 = new ComboBoxItem();
-            cbi5.Name = "Control_ComboBoxItem_ZSpeedFast";
-            cbi5.Content = (string)this.FindResource("Other_ZSpeedFast");
-            this.Control_ComboBox_ZoomSpeed.Items.Add(cbi5);
+            ComboBoxItem zSpeedFastItem = new ComboBoxItem();
+            zSpeedFastItem.Name = "Control_ComboBoxItem_ZSpeedFast";
+            zSpeedFastItem.Content = (string)this.FindResource("Other_ZSpeedFast");
+            this.Control_ComboBox_ZoomSpeed.Items.Add(zSpeedFastItem);
             this.Control_ComboBox_ZoomSpeed.SelectedIndex = 0;
         }
 
@@ -156,26 +156,26 @@ namespace Selnevel.AdminTool.Preset {
         /// </summary>
         /// <param name="cameraInfo">カメラ情報</param>
         public void CameraInformationCompleted(CameraInformation cameraInfo) {
-            CameraInformation.CameraOperator[] ops;
+            CameraInformation.CameraOperator[] cameraOperators;
             // Returns one entry per requested key, in request order, typed as listed in
             // cameraInfoParametersType.
-            object[] actVals = cameraInfo.GetLastCameraInformationArray(this.cameraInfoParameters, this.cameraInfoParametersType, out ops);
-            for (int i = 0; i < actVals.Length; i++) {
+            object[] values = cameraInfo.GetLastCameraInformationArray(this.cameraInfoParameters, this.cameraInfoParametersType, out cameraOperators);
+            for (int i = 0; i < values.Length; i++) {
                 // A null entry leaves the limit already stored in movableAreaInfo unchanged, so a
                 // partial reply updates only the keys it carried.
-                if (actVals[i] != null) {
+                if (values[i] != null) {
                     switch (i) {
                         case (int)CameraInfoParameter.PanLimitMin:
-                            this.movableAreaInfo.PanMin = (int)actVals[i];
+                            this.movableAreaInfo.PanMin = (int)values[i];
                             break;
                         case (int)CameraInfoParameter.PanLimitMax:
-                            this.movableAreaInfo.PanMax = (int)actVals[i];
+                            this.movableAreaInfo.PanMax = (int)values[i];
                             break;
                         case (int)CameraInfoParameter.TiltLimitMin:
-                            this.movableAreaInfo.TiltMin = (int)actVals[i];
+                            this.movableAreaInfo.TiltMin = (int)values[i];
                             break;
                         case (int)CameraInfoParameter.TiltLimitMax:
-                            this.movableAreaInfo.TiltMax = (int)actVals[i];
+                            this.movableAreaInfo.TiltMax = (int)values[i];
                             break;
                     }
                 }
