@@ -476,21 +476,21 @@ namespace Selnevel.AdminTool.Preset
                 // The counter starts at 1, so item names and captions show slot numbers 1 to N.
                 for (int i = 1; i <= presetList.Length; i++)
                 {
-                    ComboBoxItem tmpPreset = new ComboBoxItem();
+                    ComboBoxItem presetItem = new ComboBoxItem();
 
-                    tmpPreset.Name = string.Format("Control_ComboBoxItem_Preset_{0}", i);
-                    tmpPreset.Content = string.Format(presetTitle, i);
+                    presetItem.Name = string.Format("Control_ComboBoxItem_Preset_{0}", i);
+                    presetItem.Content = string.Format(presetTitle, i);
 
-                    Control_ComboBox_Preset.Items.Add(tmpPreset);
+                    Control_ComboBox_Preset.Items.Add(presetItem);
                 }
                 // The home item is added last, so its index equals presetList.Length, which
                 // matches the index convention used everywhere else.
-                ComboBoxItem homePos_ = new ComboBoxItem();
+                ComboBoxItem homePositionItem = new ComboBoxItem();
 
-                homePos_.Name = "Control_ComboBoxItem_HomePosition";
-                homePos_.Content = homePositionTitle;
+                homePositionItem.Name = "Control_ComboBoxItem_HomePosition";
+                homePositionItem.Content = homePositionTitle;
 
-                Control_ComboBox_Preset.Items.Add(homePos_);
+                Control_ComboBox_Preset.Items.Add(homePositionItem);
 
                 // This raises SelectionChanged. Since the stored index is still -1 at that point,
                 // no unsaved-change prompt appears and slot 0 is loaded.

@@ -163,10 +163,10 @@ namespace Selnevel.AdminTool.Preset
                 // 1, 2 and 3.
                 for (int i = 1; i <= presetList.Length; i++)
                 {
-                    System.Windows.Controls.ComboBoxItem ci = new System.Windows.Controls.ComboBoxItem();
-                    ci.Name = string.Format("Control_ComboBoxItem_Preset_{0}", i);
-                    ci.Content = string.Format(presetTitle, i);
-                    this.Control_ComboBox_Preset.Items.Add(ci);
+                    System.Windows.Controls.ComboBoxItem presetItem = new System.Windows.Controls.ComboBoxItem();
+                    presetItem.Name = string.Format("Control_ComboBoxItem_Preset_{0}", i);
+                    presetItem.Content = string.Format(presetTitle, i);
+                    this.Control_ComboBox_Preset.Items.Add(presetItem);
                 }
                 // Selecting the first preset raises the selection handler, which sets the buttons
                 // and, for fixed cameras, the preview frame.
@@ -297,8 +297,8 @@ namespace Selnevel.AdminTool.Preset
                 {
                     foreColor = Brushes.Gray;
                 }
-                System.Windows.Controls.ComboBoxItem cc = (System.Windows.Controls.ComboBoxItem)this.Control_ComboBox_Preset.Items[i];
-                cc.Foreground = foreColor;
+                System.Windows.Controls.ComboBoxItem presetItem = (System.Windows.Controls.ComboBoxItem)this.Control_ComboBox_Preset.Items[i];
+                presetItem.Foreground = foreColor;
             }
         }
 
@@ -780,16 +780,16 @@ namespace Selnevel.AdminTool.Preset
         /// </summary>
         private void ChangePreviewStatus()
         {
-            bool isStatus = false;
+            bool isVisible = false;
             // The frame is shown only when the selected preset, or its unsaved edit, has pan, tilt
             // and zoom. The result is passed to the owning window, which draws the frame.
             if (this.IsFillPTZ((this.currentPresetSettingIndex == this.Control_ComboBox_Preset.SelectedIndex) ? this.currentPresetInfo : this.presetInfos[this.Control_ComboBox_Preset.SelectedIndex]))
             {
-                isStatus = true;
+                isVisible = true;
             }
             if (this.SetPreviewFrameStatus != null)
             {
-                this.SetPreviewFrameStatus(isStatus);
+                this.SetPreviewFrameStatus(isVisible);
             }
         }
 
