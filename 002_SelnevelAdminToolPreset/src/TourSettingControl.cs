@@ -803,7 +803,7 @@ namespace Selnevel.AdminTool.Preset
             // before the speed and pause values are copied.
             if (this.Control_UserControl_TourSettingList.SelectedIndex != -1)
             {
-                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetNumber;
+                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetIndex;
                 this.Control_UserControl_PTZTourSetting.PanTiltSpeed = this.Control_UserControl_TourSettingList.PanTiltSpeed;
                 this.Control_UserControl_PTZTourSetting.ZoomSpeed = this.Control_UserControl_TourSettingList.ZoomSpeed;
                 this.Control_UserControl_PTZTourSetting.PauseTime = this.Control_UserControl_TourSettingList.PauseTime;
@@ -820,7 +820,7 @@ namespace Selnevel.AdminTool.Preset
             // Fixed cameras copy only the pause time, because their detail panel has no speeds.
             if (this.Control_UserControl_TourSettingList.SelectedIndex != -1)
             {
-                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetNumber;
+                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetIndex;
                 this.Control_UserControl_FixTourSetting.PauseTime = this.Control_UserControl_TourSettingList.PauseTime;
             }
             // プレビュー枠の表示切替

@@ -3,7 +3,7 @@
  * the owner's up, down, remove, add and edit buttons on it. Each of those calls SetButtonsStatus,
  * and every change of the selection calls ChangedTourSettingList and then SetButtonsStatus, so the
  * owner can reload the editor and recompute its buttons and save state.
- * The selected row's values are read through PresetNumber, PanTiltSpeed, ZoomSpeed and PauseTime,
+ * The selected row's values are read through PresetIndex, PanTiltSpeed, ZoomSpeed and PauseTime,
  * which expect a selected row.
  */
 using System.Collections.Generic;
@@ -69,7 +69,7 @@ namespace Selnevel.AdminTool.Preset
         /// <summary>
         /// 選択行のプリセットのコンボボックスインデックス
         /// </summary>
-        public int PresetNumber
+        public int PresetIndex
         {
             // The owner selects this index in its preset drop-down, whose item i is preset i + 1,
             // so the row's preset number 3 gives 2.
