@@ -152,7 +152,7 @@ namespace Selnevel.AdminTool.Preset
                 return;
             }
             // The first call only builds the drop-down. Later calls keep the existing items and
-            // just swap the array, so the new array needs the same length: ChangeTourListCtrlColor
+            // just swap the array, so the new array needs the same length: ChangePresetComboBoxColor
             // colors item i from entry i.
             if (this.presetInfos == null)
             {
@@ -180,7 +180,7 @@ namespace Selnevel.AdminTool.Preset
             this.currentPresetSettingIndex = -1;
             this.currentPresetInfo = null;
             // リストボックスコントロールの背景色書き換え
-            this.ChangeTourListCtrlColor();
+            this.ChangePresetComboBoxColor();
             // プレビューの状態を切り替える
             if (IsFixCamera)
             {
@@ -284,12 +284,12 @@ namespace Selnevel.AdminTool.Preset
         /// <summary>
         /// 一時的な値を含むツアー情報のリストボックスを色分けして表示
         /// </summary>
-        private void ChangeTourListCtrlColor()
+        private void ChangePresetComboBoxColor()
         {
-            // Recolors the preset drop-down items, not the tour list: a preset without pan, tilt
-            // and zoom turns gray. For the edited index, the unsaved edit decides instead of the
-            // camera value. Example: entry 2 has Zoom int.MinValue, so item 2 is gray unless
-            // currentPresetSettingIndex is 2 and the edited info is complete.
+            // Recolors the preset drop-down items: a preset without pan, tilt and zoom turns gray.
+            // For the edited index, the unsaved edit decides instead of the camera value. Example:
+            // entry 2 has Zoom int.MinValue, so item 2 is gray unless currentPresetSettingIndex is
+            // 2 and the edited info is complete.
             for (int i = 0; i < presetInfos.Length; i++)
             {
                 Brush foreColor = Brushes.Black;
@@ -760,7 +760,7 @@ namespace Selnevel.AdminTool.Preset
             this.currentPresetInfo = presetInfo;                                                                                    // 現在リストが持っている情報
 
             // リストボックスコントロールの背景色書き換え
-            this.ChangeTourListCtrlColor();
+            this.ChangePresetComboBoxColor();
             // プリセットツアーリスト選択に応じたボタンの状態設定
             this.SetPresetTourListButtonsStatus();
             // フレームサイズ反映
