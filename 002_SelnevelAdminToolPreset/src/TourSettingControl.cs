@@ -152,7 +152,7 @@ namespace Selnevel.AdminTool.Preset
                 return;
             }
             // The first call only builds the drop-down. Later calls keep the existing items and
-            // just swap the array, so the new array needs the same length: ChangeTourListCtrlColor
+            // just swap the array, so the new array needs the same length: ChangePresetComboBoxColor
             // colors item i from entry i.
             if (this.presetInfos == null)
             {
@@ -163,10 +163,10 @@ namespace Selnevel.AdminTool.Preset
                 // 1, 2 and 3.
                 for (int i = 1; i <= presetList.Length; i++)
                 {
-                    System.Windows.Controls.ComboBoxItem ci = new System.Windows.Controls.ComboBoxItem();
-                    ci.Name = string.Format("Control_ComboBoxItem_Preset_{0}", i);
-                    ci.Content = string.Format(presetTitle, i);
-                    this.Control_ComboBox_Preset.Items.Add(ci);
+                    System.Windows.Controls.ComboBoxItem presetItem = new System.Windows.Controls.ComboBoxItem();
+                    presetItem.Name = string.Format("Control_ComboBoxItem_Preset_{0}", i);
+                    presetItem.Content = string.Format(presetTitle, i);
+                    this.Control_ComboBox_Preset.Items.Add(presetItem);
                 }
                 // Selecting the first preset raises the selection handler, which sets the buttons
                 // and, for fixed cameras, the preview frame.
@@ -180,7 +180,7 @@ namespace Selnevel.AdminTool.Preset
             this.currentPresetSettingIndex = -1;
             this.currentPresetInfo = null;
             // リストボックスコントロールの背景色書き換え
-            this.ChangeTourListCtrlColor();
+            this.ChangePresetComboBoxColor();
             // プレビューの状態を切り替える
             if (IsFixCamera)
             {
@@ -284,12 +284,12 @@ namespace Selnevel.AdminTool.Preset
         /// <summary>
         /// 一時的な値を含むツアー情報のリストボックスを色分けして表示
         /// </summary>
-        private void ChangeTourListCtrlColor()
+        private void ChangePresetComboBoxColor()
         {
-            // Recolors the preset drop-down items, not the tour list: a preset without pan, tilt
-            // and zoom turns gray. For the edited index, the unsaved edit decides instead of the
-            // camera value. Example: entry 2 has Zoom int.MinValue, so item 2 is gray unless
-            // currentPresetSettingIndex is 2 and the edited info is complete.
+            // Recolors the preset drop-down items: a preset without pan, tilt and zoom turns gray.
+            // For the edited index, the unsaved edit decides instead of the camera value. Example:
+            // entry 2 has Zoom int.MinValue, so item 2 is gray unless currentPresetSettingIndex is
+            // 2 and the edited info is complete.
             for (int i = 0; i < presetInfos.Length; i++)
             {
                 Brush foreColor = Brushes.Black;
@@ -297,8 +297,8 @@ namespace Selnevel.AdminTool.Preset
                 {
                     foreColor = Brushes.Gray;
                 }
-                System.Windows.Controls.ComboBoxItem cc = (System.Windows.Controls.ComboBoxItem)this.Control_ComboBox_Preset.Items[i];
-                cc.Foreground = foreColor;
+                System.Windows.Controls.ComboBoxItem presetItem = (System.Windows.Controls.ComboBoxItem)this.Control_ComboBox_Preset.Items[i];
+                presetItem.Foreground = foreColor;
             }
         }
 
@@ -760,7 +760,7 @@ namespace Selnevel.AdminTool.Preset
             this.currentPresetInfo = presetInfo;                                                                                    // 現在リストが持っている情報
 
             // リストボックスコントロールの背景色書き換え
-            this.ChangeTourListCtrlColor();
+            this.ChangePresetComboBoxColor();
             // プリセットツアーリスト選択に応じたボタンの状態設定
             this.SetPresetTourListButtonsStatus();
             // フレームサイズ反映
@@ -780,16 +780,16 @@ namespace Selnevel.AdminTool.Preset
         /// </summary>
         private void ChangePreviewStatus()
         {
-            bool isStatus = false;
+            bool isVisible = false;
             // The frame is shown only when the selected preset, or its unsaved edit, has pan, tilt
             // and zoom. The result is passed to the owning window, which draws the frame.
             if (this.IsFillPTZ((this.currentPresetSettingIndex == this.Control_ComboBox_Preset.SelectedIndex) ? this.currentPresetInfo : this.presetInfos[this.Control_ComboBox_Preset.SelectedIndex]))
             {
-                isStatus = true;
+                isVisible = true;
             }
             if (this.SetPreviewFrameStatus != null)
             {
-                this.SetPreviewFrameStatus(isStatus);
+                this.SetPreviewFrameStatus(isVisible);
             }
         }
 
@@ -803,7 +803,7 @@ namespace Selnevel.AdminTool.Preset
             // before the speed and pause values are copied.
             if (this.Control_UserControl_TourSettingList.SelectedIndex != -1)
             {
-                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetNumber;
+                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetIndex;
                 this.Control_UserControl_PTZTourSetting.PanTiltSpeed = this.Control_UserControl_TourSettingList.PanTiltSpeed;
                 this.Control_UserControl_PTZTourSetting.ZoomSpeed = this.Control_UserControl_TourSettingList.ZoomSpeed;
                 this.Control_UserControl_PTZTourSetting.PauseTime = this.Control_UserControl_TourSettingList.PauseTime;
@@ -820,7 +820,7 @@ namespace Selnevel.AdminTool.Preset
             // Fixed cameras copy only the pause time, because their detail panel has no speeds.
             if (this.Control_UserControl_TourSettingList.SelectedIndex != -1)
             {
-                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetNumber;
+                this.Control_ComboBox_Preset.SelectedIndex = this.Control_UserControl_TourSettingList.PresetIndex;
                 this.Control_UserControl_FixTourSetting.PauseTime = this.Control_UserControl_TourSettingList.PauseTime;
             }
             // プレビュー枠の表示切替
