@@ -75,7 +75,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             {
                 if (Connect(GetCommandString(videoParam), requestSetting == null ? new RequestSettings() : requestSetting))
                 {
-                    Boolean isExecCompletedNormally = true;
+                    Boolean isUnexpectedEnd = true;
                     string recvLine;	// Received data
                     string subLine1;
                     string subLine2;
@@ -85,7 +85,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                     {
                         if (worker.CancellationPending)
                         {
-                            isExecCompletedNormally = false;
+                            isUnexpectedEnd = false;
                             args.Cancel = true;
                             break;
                         }
@@ -96,7 +96,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                             recvLine = ReadLine();
                             if (recvLine.CompareTo("--boundary--") == 0)
                             {	// The server tried to escape said.
-                                isExecCompletedNormally = false;
+                                isUnexpectedEnd = false;
                                 break;
                             }
                             if (recvLine.CompareTo("--boundary") != 0)
@@ -179,7 +179,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                             header1 = null;
                         }
                     }
-                    if (isExecCompletedNormally == true && (worker.CancellationPending == false))
+                    if (isUnexpectedEnd == true && (worker.CancellationPending == false))
                     {	// Return "An error occurred while reading the response" as the .NET Framework does
                         // when the stream ends without the server closing it normally.
                         throw new System.Net.WebException("video.cgi read error", System.Net.WebExceptionStatus.ReceiveFailure);
