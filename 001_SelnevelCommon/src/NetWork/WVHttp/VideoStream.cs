@@ -77,8 +77,8 @@ namespace Selnevel.Common.NetWork.WVHttp
                 {
                     Boolean isUnexpectedEnd = true;
                     string recvLine;	// Received data
-                    string subLine1;
-                    string subLine2;
+                    string contentTypeLine;
+                    string contentLengthLine;
                     int contentLength;
 
                     while (true)
@@ -105,15 +105,15 @@ namespace Selnevel.Common.NetWork.WVHttp
                             }
 
                             // "Content-Type: image/jpeg
-                            subLine1 = ReadLine();
-                            if (subLine1.CompareTo("Content-Type: image/jpeg") != 0)
+                            contentTypeLine = ReadLine();
+                            if (contentTypeLine.CompareTo("Content-Type: image/jpeg") != 0)
                             {	// If it is not correct as a JPEG-stream, an error is left.
                                 break;
                             }
                             // Content-Length
-                            subLine2 = ReadLine();
+                            contentLengthLine = ReadLine();
                             // Transform the Printed Length report the size of length with a form of a numerical value.
-                            contentLength = GetImageSizeByContentLength(subLine2);
+                            contentLength = GetImageSizeByContentLength(contentLengthLine);
                             if (contentLength <= 0)
                             {	// Error
                                 break;
@@ -154,7 +154,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                             {
                                 break;
                             }
-                            byte[] header1 = (byte[])header.Clone();
+                            byte[] frame = (byte[])header.Clone();
                             Array.Reverse(header);
                             int frameLength = BitConverter.ToInt32(header, 0);
                             if (frameLength < header.Length)
@@ -169,14 +169,14 @@ namespace Selnevel.Common.NetWork.WVHttp
                             }
                             if (h264Completed != null)
                             {
-                                Array.Resize(ref header1, header.Length + payload.Length);
-                                Array.Copy(payload, 0, header1, header.Length, payload.Length);
-                                h264Completed(header1);
+                                Array.Resize(ref frame, header.Length + payload.Length);
+                                Array.Copy(payload, 0, frame, header.Length, payload.Length);
+                                h264Completed(frame);
                             }
 
                             header = null;
                             payload = null;
-                            header1 = null;
+                            frame = null;
                         }
                     }
                     if (isUnexpectedEnd == true && (worker.CancellationPending == false))
