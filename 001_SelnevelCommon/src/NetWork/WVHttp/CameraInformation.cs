@@ -115,7 +115,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 					bool? firstBoundary = null;
 					// Collects every raw line of the current part (boundary, headers, timestamp
 					// line and body) for the raw-stream callback.
-					ArrayList firstContents = new ArrayList();
+					ArrayList partLines = new ArrayList();
 					if (info.Type == CameraInformationType.Stream)
 					{
 						// キャンセル待ち
@@ -132,7 +132,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 							while (string.IsNullOrEmpty(line = this.ReadLine()) == false)
 							{
 								// 行取得
-								firstContents.Add(line);
+								partLines.Add(line);
 								// バウンド判定
 								if (line.StartsWith("--boundary--"))
 								{
@@ -174,7 +174,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 							// The first body line carries the timestamp, and Content-Length counts
 							// it together with the rest of the body.
 							line = this.ReadLine(); // 行取得 末尾に\n
-							firstContents.Add(line);
+							partLines.Add(line);
 							// Example: Content-Length 120 and the line "timestamp=1234567" (17
 							// characters) leave 120 - (17 + 1) = 102 characters of body, where the
 							// 1 counts the line's newline. A part whose first line is not a
@@ -186,7 +186,7 @@ namespace Selnevel.Common.NetWork.WVHttp
 								// ボディデータ長
 								int bodyLength = sendDateLength - (line.Length + "\n".Length);
 								// 文字列読み込み
-								firstContents.Add(this.lastContents.Information = bodyLength > 0 ? this.ReadString(bodyLength) : string.Empty);
+								partLines.Add(this.lastContents.Information = bodyLength > 0 ? this.ReadString(bodyLength) : string.Empty);
 								// コールバック設定
 								if (this.CameraInformationCompleted != null)
 								{
@@ -196,17 +196,17 @@ namespace Selnevel.Common.NetWork.WVHttp
 									this.CameraInformationCompleted(this);
 								}
 								// コールバック設定
-								if (firstContents.Count > 0 && this.CameraInformationForRawStreamCompleted != null)
+								if (partLines.Count > 0 && this.CameraInformationForRawStreamCompleted != null)
 								{
 									// Passes the whole part as one string, with its lines joined
 									// by CR LF.
-									this.CameraInformationForRawStreamCompleted(string.Join("\r\n", (string[])firstContents.ToArray(typeof(string))));
+									this.CameraInformationForRawStreamCompleted(string.Join("\r\n", (string[])partLines.ToArray(typeof(string))));
 								}
 
 							}
 							// Clearing here limits each raw callback to one part, including parts
 							// that carried no timestamp.
-							firstContents.Clear();
+							partLines.Clear();
 						}
 						// Leaving the loop means a cancellation was requested, so the result is
 						// reported as cancelled and not as completed.
