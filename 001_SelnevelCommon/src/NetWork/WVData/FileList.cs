@@ -46,8 +46,7 @@ namespace Selnevel.Common.NetWork.WVData
                 new RunWorkerCompletedEventHandler(FileListWorkerCompleted);
             // Both values travel as one object array and are unpacked by position in
             // FileListWorker.
-            object[] arg = { directoryPath, requestSetting };
-            backgroundWorker.RunWorkerAsync(arg);
+            backgroundWorker.RunWorkerAsync(new object[] { directoryPath, requestSetting });
 
             return true;
         }

@@ -46,8 +46,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             backgroundWorker.DoWork += new DoWorkEventHandler(ChangeSessionWorker);
             backgroundWorker.RunWorkerCompleted +=
                 new RunWorkerCompletedEventHandler(ChangeSessionWorkerCompleted);
-            object[] arg = { sessionParam, requestSetting };
-            backgroundWorker.RunWorkerAsync(arg);
+            backgroundWorker.RunWorkerAsync(new object[] { sessionParam, requestSetting });
 
             return true;
         }
