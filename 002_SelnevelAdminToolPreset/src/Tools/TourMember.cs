@@ -44,7 +44,7 @@ namespace Selnevel.AdminTool.Preset.Tools
         /// Starts at 3 so that a member created without any zoom setter call matches zoomSpeed 0,
         /// which is slow.
         /// </summary>
-        private int realZoomSpeed = 3;
+        private int realZoomSpeed = (Int32)RealZoomSpeedList.Slow;
 
         private byte moveSpeed;
 
